@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using ValviLin.Regras;
-using System.Web.Services.Description;
 using ValviLin;
 
 namespace ValviLin.Componentes

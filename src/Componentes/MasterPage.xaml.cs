@@ -1,5 +1,3 @@
-using ValviLin.Repositorio;
-using ValviLin.Stubs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

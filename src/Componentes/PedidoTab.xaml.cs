@@ -924,7 +924,7 @@ namespace ValviLin.Componentes
         {
             Tabela_Preco_Cliente oPrecoCliente = new Tabela_Preco_Cliente();
             Tabela_Preco oTabelaEmpresa = new Tabela_Preco();
-            Empresa oEmpresa = new Empresa();
+            Regras.Empresa oEmpresa = new Regras.Empresa();
             EmpresaRegras dadosEmpresa = new EmpresaRegras();
             long idCliente = pckCliente.SelectedItem == null ? -1 : ((clsDB_Cliente)pckCliente.SelectedItem).ID_Pessoa;
             double vPreco_Minimo_Permitido = 0,

@@ -2,6 +2,8 @@ using SQLite.Net.Interop;
 using SQLite.Net.Platform.XamarinAndroid;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValviLin.Droid.Config))]
+
 namespace ValviLin.Droid
 {
     /// <summary>

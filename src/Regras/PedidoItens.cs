@@ -1,5 +1,4 @@
 using System;
-using ValviLin.Base;
 using SQLite.Net.Attributes;
 using Newtonsoft.Json;
 using System.ComponentModel;

@@ -4,8 +4,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using ValviLin.Services;
-using ValviLin.Views;
 using Xamarin.Forms;
 
 namespace ValviLin.Regras

@@ -1,0 +1,110 @@
+// Replacement for SQLite.Net-PCL: the members the app calls, on top of the served sqlite-net-pcl.
+// sqlite-net-pcl honours only its own attributes, so this connection reads SQLite.Net's
+// PrimaryKey, AutoIncrement and MaxLength itself for the table it creates and for the key that
+// Insert, Update and Delete use. Table<T>() queries run as SQL in sqlite-net-pcl.
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using SQLite.Net.Attributes;
+using SQLite.Net.Interop;
+
+namespace SQLite.Net.Interop
+{
+    public interface ISQLitePlatform
+    {
+    }
+}
+
+namespace SQLite.Net.Platform.XamarinAndroid
+{
+    public class SQLitePlatformAndroid : ISQLitePlatform
+    {
+    }
+}
+
+namespace SQLite.Net.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class PrimaryKeyAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class AutoIncrementAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class MaxLengthAttribute : Attribute
+    {
+        public MaxLengthAttribute(int length) => Value = length;
+
+        public int Value { get; }
+    }
+}
+
+namespace SQLite.Net
+{
+    public class SQLiteConnection : SQLite.SQLiteConnection
+    {
+        public SQLiteConnection(ISQLitePlatform sqlitePlatform, string databasePath, bool storeDateTimeAsTicks = true)
+            : base(databasePath, storeDateTimeAsTicks)
+        {
+        }
+
+        static bool Tem<A>(TableMapping mapa, TableMapping.Column coluna) where A : Attribute =>
+            mapa.MappedType.GetProperty(coluna.PropertyName).IsDefined(typeof(A), true);
+
+        static TableMapping.Column Chave(TableMapping mapa) => mapa.Columns.FirstOrDefault(c => Tem<PrimaryKeyAttribute>(mapa, c));
+
+        /// <summary>
+        /// Creates the table with its key; on an existing table, adds the columns it lacks.
+        /// </summary>
+        public new int CreateTable<T>()
+        {
+            TableMapping mapa = GetMapping<T>();
+            var colunas = mapa.Columns.Select(c =>
+            {
+                PropertyInfo p = mapa.MappedType.GetProperty(c.PropertyName);
+                string tipo = p.GetCustomAttribute<MaxLengthAttribute>() is MaxLengthAttribute max ? "varchar(" + max.Value + ")" : Orm.SqlType(c, StoreDateTimeAsTicks, StoreTimeSpanAsTicks);
+                return "\"" + c.Name + "\" " + tipo + (Tem<PrimaryKeyAttribute>(mapa, c) ? " primary key" : "") + (Tem<AutoIncrementAttribute>(mapa, c) ? " autoincrement" : "");
+            });
+            Execute("create table if not exists \"" + mapa.TableName + "\" (" + string.Join(", ", colunas) + ")");
+            return (int)base.CreateTable<T>();
+        }
+
+        /// <summary>
+        /// Inserts every column but an AutoIncrement key, which is then set on the object.
+        /// </summary>
+        public new int Insert(object obj)
+        {
+            TableMapping mapa = GetMapping(obj.GetType());
+            TableMapping.Column auto = mapa.Columns.FirstOrDefault(c => Tem<AutoIncrementAttribute>(mapa, c));
+            var colunas = mapa.Columns.Where(c => c != auto).ToList();
+            int linhas = Execute("insert into \"" + mapa.TableName + "\" (" + string.Join(", ", colunas.Select(c => "\"" + c.Name + "\"")) + ") values (" + string.Join(", ", colunas.Select(c => "?")) + ")",
+                colunas.Select(c => c.GetValue(obj)).ToArray());
+            if (auto != null)
+                auto.SetValue(obj, Convert.ChangeType(ExecuteScalar<long>("select last_insert_rowid()"), auto.ColumnType));
+            return linhas;
+        }
+
+        public new int Update(object obj)
+        {
+            TableMapping mapa = GetMapping(obj.GetType());
+            TableMapping.Column chave = Chave(mapa) ?? throw new NotSupportedException("Cannot update " + mapa.TableName + ": it has no PK");
+            var colunas = mapa.Columns.Where(c => c != chave).ToList();
+            return Execute("update \"" + mapa.TableName + "\" set " + string.Join(", ", colunas.Select(c => "\"" + c.Name + "\" = ?")) + " where \"" + chave.Name + "\" = ?",
+                colunas.Select(c => c.GetValue(obj)).Append(chave.GetValue(obj)).ToArray());
+        }
+
+        public new int UpdateAll(IEnumerable objects) => objects.Cast<object>().Sum(Update);
+
+        public new int Delete(object objectToDelete)
+        {
+            TableMapping mapa = GetMapping(objectToDelete.GetType());
+            TableMapping.Column chave = Chave(mapa) ?? throw new NotSupportedException("Cannot delete " + mapa.TableName + ": it has no PK");
+            return Execute("delete from \"" + mapa.TableName + "\" where \"" + chave.Name + "\" = ?", chave.GetValue(objectToDelete));
+        }
+    }
+}
