@@ -22,9 +22,14 @@ namespace ErpApi
 
         public static void Main(string[] args) => Criar(args).Run();
 
+        /// <summary>
+        /// Puts the ERP's data back to seed.json, dropping what was posted.
+        /// </summary>
+        public static void CarregarSemente() => Dados = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
+
         public static WebApplication Criar(string[] args)
         {
-            Dados = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
+            CarregarSemente();
             WebApplication app = WebApplication.Create(args);
             const string api = "/api/{rota}/{chave}/";
 
