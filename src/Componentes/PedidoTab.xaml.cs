@@ -96,11 +96,9 @@ namespace ValviLin.Componentes
                 txtDataEntrega.Date = Convert.ToDateTime(oPedidoAtual.DataEntrega);
                 txtInformacoesComplementares.Text = oPedidoAtual.InformacoesComplementares;
 
-                // SelectedIndex is reset on every pass, so a match found earlier is cleared again
-                // by later entries. The selection only stays if the match is the last entry.
+                this.pckEntregador.SelectedIndex = -1;
                 foreach (Entregadores_Vendedores oEntregador in pckEntregador.ItemsSource)
                 {
-                    this.pckEntregador.SelectedIndex = -1;
                     if (oEntregador.ID_Pessoa == oPedidoAtual.ID_Entregador)
                     {
                         pckEntregador.SelectedItem = oEntregador;

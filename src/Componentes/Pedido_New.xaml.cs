@@ -12,6 +12,7 @@ namespace ValviLin.Componentes
 		bool _Carregando = false;
 		clsDB_Pedido oPedidoAtual;
 		Int64 ID_Cliente_Selecionado;
+		Int64 ID_Cliente_Recebido;
 		ToolbarItem cmdGravar;
 		bool ExistePaginaAnterior;
 
@@ -32,6 +33,7 @@ namespace ValviLin.Componentes
 				ToolbarItems.Add(cmdGravar);
 
 				ExistePaginaAnterior = _bPaginaAnterior;
+				ID_Cliente_Recebido = _iID_Cliente;
 
 				InitializeComponent();
 
@@ -551,13 +553,6 @@ namespace ValviLin.Componentes
 					DisplayAlert("BrivobexPedidos", "Informe o prazo das parcelas em número de dias. Exemplo: 30 60 90.", "OK");
 					return ret;
 				}
-				// A dot means a fractional value was typed; the purchase classification is later
-				// parsed as a whole number in MontaObjetoPedido.
-				if (txtQuantidade_Compras.Text.Contains("."))
-				{
-					DisplayAlert("BrivobexPedidos", "Informe corretamente a classificação da compra deste cliente.", "OK");
-					return ret;
-				}
 				foreach (clsDB_Pedidos_Item oPedido_Item in oPedidoAtual.Itens)
 				{
 					// Every item needs an exit quantity at least as large as its exchange
@@ -586,6 +581,8 @@ namespace ValviLin.Componentes
 					DisplayAlert("BrivobexPedidos", "Informe a classificação da compra deste cliente.", "OK");
 					return ret;
 				}
+				// A dot means a fractional value was typed; the purchase classification is later
+				// parsed as a whole number in MontaObjetoPedido.
 				if (txtQuantidade_Compras.Text.Contains("."))
 				{
 					DisplayAlert("BrivobexPedidos", "Informe corretamente a classificação da compra deste cliente.", "OK");
@@ -746,7 +743,7 @@ namespace ValviLin.Componentes
 							// below and is removed too.
 							if (ExistePaginaAnterior)
 							{
-								if (ID_Cliente_Selecionado > 0)
+								if (ID_Cliente_Recebido > 0)
 								{
 									this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 3]);
 								}
