@@ -48,10 +48,14 @@ namespace ValviLin.Tests
         }
 
         /// <summary>
-        /// Starts the app again on the same device, as Android does: MainActivity.OnCreate.
+        /// Starts the app again on the same device in a new process, as Android does: the app's
+        /// statics back to their start values, then MainActivity.OnCreate.
         /// </summary>
         public static void Reiniciar()
         {
+            foreach (FieldInfo campo in typeof(Regras.Globais).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                campo.SetValue(null, null);
+            Regras.Globais.ID_Empresa_Atual = -1;
             Alertas.Clear();
             Executar(() => typeof(Droid.MainActivity).GetMethod("OnCreate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Droid.MainActivity(), new object[] { null }));
         }
@@ -78,6 +82,8 @@ namespace ValviLin.Tests
         public static void Escolher(string picker, object item) => Executar(() => Campo<Picker>(picker).SelectedItem = item);
 
         public static void Tocar(string lista, int linha) => Executar(() => Campo<ListView>(lista).NotifyRowTapped(linha, null));
+
+        public static void Pesquisar(string busca) => Executar(() => ((ISearchBarController)Campo<SearchBar>(busca)).OnSearchButtonPressed());
 
         public static void Barra(int item) => Executar(() => ((IMenuItemController)Pagina.ToolbarItems[item]).Activate());
 
