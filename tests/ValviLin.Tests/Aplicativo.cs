@@ -106,7 +106,8 @@ namespace ValviLin.Tests
         }
 
         /// <summary>
-        /// A new device up to the main menu of a company (0: the pre-launched items company).
+        /// A new device up to the main menu of a company: 0 is COMERCIAL NORTE (orders in Pedido_New),
+        /// 1 is DISTRIBUIDORA CENTRAL (pre-launched items, PedidoTab).
         /// </summary>
         public static void EntrarNaEmpresa(int empresa)
         {
