@@ -59,7 +59,7 @@ namespace ValviLin.Tests
             Assert.Equal(3, Globais.ListagemClientesAPP.Count);
             Assert.Equal(5, Globais.ListagemProdutos.Count);
             Assert.Equal(4, Globais.ListagemTabelaPreco_Empresas.Count);
-            Assert.Equal(2, Globais.ListagemTabelaPreco_Clientes.Count);
+            Assert.Equal(3, Globais.ListagemTabelaPreco_Clientes.Count);
             Assert.Equal(2, Globais.ListagemGrupos_Clientes.Count);
             Assert.Equal(2, Globais.ListagemRamos_Atividade.Count);
             Assert.Equal(2, Globais.ListagemClientes_Ciclo_de_Compras.Count);
