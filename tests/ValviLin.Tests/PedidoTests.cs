@@ -14,14 +14,14 @@ namespace ValviLin.Tests
     /// </summary>
     public class PedidoTests
     {
-        static long Cliente(string nome) => Globais.ListagemClientesAPP.Single(c => c.RazaoSocial == nome).ID_Pessoa;
+        internal static long Cliente(string nome) => Globais.ListagemClientesAPP.Single(c => c.RazaoSocial == nome).ID_Pessoa;
 
         static IEnumerable<string> Listados => ((System.Collections.IEnumerable)Campo<ListView>("lstPedidos").ItemsSource).Cast<dynamic>().Select(p => (string)p.NomeCliente);
 
         /// <summary>
         /// An order of the Pedido_New screen (clsDB_Pedido), saved as that screen saves it.
         /// </summary>
-        static clsDB_Pedido NovoPedido(string cliente, DateTime emissao)
+        internal static clsDB_Pedido NovoPedido(string cliente, DateTime emissao)
         {
             clsDB_Pedido pedido = new clsDB_Pedido { IDClienteFornecedor = Cliente(cliente), DataEmissao = emissao, DataEntrega = DateTime.Today.AddDays(1).ToShortDateString(), ID_Vendedor = Globais.ID_Vendedor_Atual, IDEmpresa = Globais.ID_Empresa_Atual, ID_Entregador = 22, Avista = true, Chave_APP = clsDB_Pedido.GeraID_Randomico(), ValorTotalNota = 16.4, Classificacao_Compra = 1 };
             Executar(() =>
