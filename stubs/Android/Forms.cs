@@ -88,14 +88,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (IsMainThread)
-                d(state);
-            else
-                Task.Run(() => Run(() => d(state))).Wait();
-        }
-
         public override void OperationStarted() => Interlocked.Increment(ref pendentes);
 
         public override void OperationCompleted()
@@ -152,7 +144,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public Color GetNamedColor(string name) => Color.Default;
 
-        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => await new HttpClient().GetStreamAsync(uri, cancellationToken);
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
 
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
