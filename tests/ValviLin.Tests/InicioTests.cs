@@ -65,7 +65,7 @@ namespace ValviLin.Tests
             Assert.Equal(2, Globais.ListagemClientes_Ciclo_de_Compras.Count);
             Assert.Equal(2, Globais.ListagemMarcas_Empresas_App.Count);
             Assert.Equal(4, Globais.ListagemClientes_x_Vendedores.Count);
-            Assert.Single(clsDB_Pedido.CarregarDados_Sincronizacao().Concat(Globais.conexaoSQLite.Table<clsDB_Pedido>()));
+            Assert.Equal(Globais.ListagemClientesAPP.Single(c => c.ID_Pessoa_ERP == 500).ID_Pessoa, Globais.conexaoSQLite.Table<clsDB_Pedido>().Single().IDClienteFornecedor);
             Assert.NotNull(new PedidosApp_ERP_Regras().GetObjeto_Chave("00000101022412000012345"));
             Assert.Equal(10, Globais.ID_Vendedor_Atual);
         }
