@@ -90,6 +90,15 @@ namespace ValviLin.Tests
         public static string UltimoAlerta => Alertas.LastOrDefault();
 
         /// <summary>
+        /// A page's validation, run on the main thread, refuses with this alert.
+        /// </summary>
+        public static void Recusa(Func<bool> valida, string alerta)
+        {
+            Executar(() => Xunit.Assert.False(valida()));
+            Xunit.Assert.Equal(alerta, UltimoAlerta);
+        }
+
+        /// <summary>
         /// The settings page's job: the ERP's URL typed and confirmed.
         /// </summary>
         public static void Configurar()

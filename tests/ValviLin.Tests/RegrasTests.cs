@@ -109,7 +109,7 @@ namespace ValviLin.Tests
             EntrarNaEmpresa(1);
             Clicar("cmdPedido");
             PedidoTab pagina = (PedidoTab)Pagina;
-            void Valida(string mensagem) { Executar(() => Assert.False(pagina.ValidaDados())); Assert.Equal(mensagem, UltimoAlerta); }
+            void Valida(string mensagem) => Recusa(pagina.ValidaDados, mensagem);
 
             Valida("BrivobexPedidos: Preencha o Cliente do Pedido.");
             Escolher("pckCliente", Campo<Picker>("pckCliente").ItemsSource.Cast<clsDB_Cliente>().Single(c => c.ID_Pessoa_ERP == 500));
@@ -142,7 +142,7 @@ namespace ValviLin.Tests
             EntrarNaEmpresa(0);
             Clicar("cmdPedido");
             Pedido_New pagina = (Pedido_New)Pagina;
-            void Valida(string mensagem) { Executar(() => Assert.False(pagina.ValidaDados())); Assert.Equal(mensagem, UltimoAlerta); }
+            void Valida(string mensagem) => Recusa(pagina.ValidaDados, mensagem);
 
             Valida("BrivobexPedidos: Preencha o Cliente do Pedido.");
             Pesquisar("txtPesquisa");
