@@ -7,6 +7,8 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -135,6 +137,9 @@ namespace ErpApi
 
         static IResult Linhas(IEnumerable<JsonNode> linhas) => Json(new JsonArray(linhas.Select(l => l.DeepClone()).ToArray()));
 
-        static IResult Json(JsonNode no) => Results.Content(no.ToJsonString(), "application/json; charset=utf-8");
+        /// <summary>
+        /// Written as the ERP's JSON writer does: a quote in a value as \", other text as it is.
+        /// </summary>
+        static IResult Json(JsonNode no) => Results.Content(no.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }), "application/json; charset=utf-8");
     }
 }

@@ -60,7 +60,16 @@ namespace ValviLin.Tests
             Executar(() => typeof(Droid.MainActivity).GetMethod("OnCreate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Droid.MainActivity(), new object[] { null }));
         }
 
-        public static void Executar(Action acao) => MainThread.Run(acao);
+        /// <summary>
+        /// Runs the action on the main thread until it is idle; what the action throws is thrown here.
+        /// </summary>
+        public static void Executar(Action acao)
+        {
+            Exception erro = null;
+            MainThread.Run(() => { try { acao(); } catch (Exception e) { erro = e; } });
+            if (erro != null)
+                throw erro;
+        }
 
         public static Page Pagina
         {
