@@ -36,9 +36,12 @@ namespace ValviLin.Regras
             conexaoSQLite.Update(acesso);
         }
 
+        /// <summary>
+        /// The row has no primary key, so it is deleted by both of its ids.
+        /// </summary>
         public void Deletar(Acesso_Empresa acesso)
         {
-            conexaoSQLite.Delete(acesso);
+            conexaoSQLite.Table<Acesso_Empresa>().Delete(c => c.ID_Usuario == acesso.ID_Usuario && c.ID_Empresa == acesso.ID_Empresa);
         }
 
         public void LimparTabela()

@@ -29,14 +29,18 @@ namespace ValviLin.Regras
             conexaoSQLite.Insert(cliente_vendedor);
         }
 
+        /// <summary>
+        /// The link has no primary key: the seller is updated by the customer's CPF/CNPJ, as
+        /// GetObjeto looks it up, and a row is deleted by both of its values.
+        /// </summary>
         public void Atualizar(Cliente_Vendedor cliente_vendedor)
         {
-            conexaoSQLite.Update(cliente_vendedor);
+            conexaoSQLite.Execute("UPDATE Cliente_Vendedor SET ID_Vendedor = ? WHERE CPF_CNPJ_Cliente = ?", cliente_vendedor.ID_Vendedor, cliente_vendedor.CPF_CNPJ_Cliente);
         }
 
         public void Deletar(Cliente_Vendedor cliente_vendedor)
         {
-            conexaoSQLite.Delete(cliente_vendedor);
+            conexaoSQLite.Table<Cliente_Vendedor>().Delete(c => c.CPF_CNPJ_Cliente == cliente_vendedor.CPF_CNPJ_Cliente && c.ID_Vendedor == cliente_vendedor.ID_Vendedor);
         }
 
         public void LimpaTabela()

@@ -89,9 +89,9 @@ namespace ValviLin.Regras
         }
 
         /// <summary>
-        /// Unescapes quotes first, then drops the quote next to each brace or bracket, so a JSON
-        /// object sent as a quoted string parses as an object. For example "{\"a\":1}" becomes
-        /// {"a":1}.
+        /// A JSON object or list sent as a quoted string is read as that string, so it parses as
+        /// an object; any other text is already JSON and is returned as it is. For example
+        /// "{\"a\":1}" becomes {"a":1}, and quotes inside field values stay escaped.
         /// </summary>
         public static string AjustaJason(string retornoJSon)
         {
@@ -99,11 +99,7 @@ namespace ValviLin.Regras
 
             try
             {
-                retorno = retornoJSon.Replace(@"\""", @"""");
-                retorno = retorno.Replace(@"""{", "{");
-                retorno = retorno.Replace(@"}""", "}");
-                retorno = retorno.Replace(@"""[", "[");
-                retorno = retorno.Replace(@"]""", "]");
+                retorno = retornoJSon.TrimStart().StartsWith("\"") ? Newtonsoft.Json.JsonConvert.DeserializeObject<string>(retornoJSon) : retornoJSon;
             }
             catch (Exception ex)
             {

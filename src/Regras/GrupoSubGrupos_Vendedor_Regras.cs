@@ -58,6 +58,7 @@ namespace ValviLin.Regras
 
         public void Dispose()
         {
+            conexaoSQLite.Dispose();
         }
     }
 }

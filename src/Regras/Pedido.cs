@@ -163,8 +163,7 @@ namespace ValviLin.Regras
         }
 
         /// <summary>
-        /// Builds a new list on every read. A null FiltroAtual is not treated as "no filter": it
-        /// goes to the filter branch and throws on ToUpper.
+        /// Builds a new list on every read. A null or empty FiltroAtual means "no filter".
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]
         public List<PedidoItens> ItensFiltrados
@@ -173,7 +172,7 @@ namespace ValviLin.Regras
             {
                 _ItensFiltrados = new List<PedidoItens>();
 
-                if (this.FiltroAtual == "")
+                if (string.IsNullOrEmpty(this.FiltroAtual))
                 {
                     _ItensFiltrados.AddRange(this.Itens);
                 }

@@ -96,10 +96,10 @@ namespace ValviLin.Regras
             conexaoSQLite.UpdateAll(oPedidos);
         }
 
+        static readonly Random r = new Random();
+
         public string GeraID_Randomico()
         {
-            Random r = new Random();
-
             // A 6-digit user id, a ddMMyy date, an HHmmss time and a random number below 99999999
             // are joined; user 42 at 14:05:09 on 3 Mar 2016 gives "000042030316140509" followed by
             // the random digits.

@@ -40,14 +40,17 @@ namespace ValviLin.Regras
             return conexaoSQLite.Insert(registro);
         }
 
+        /// <summary>
+        /// The link has no primary key, so it is updated and deleted by its Chave_APP.
+        /// </summary>
         public void Atualizar(PedidosApp_ERP registro)
         {
-            conexaoSQLite.Update(registro);
+            conexaoSQLite.Execute("UPDATE PedidosApp_ERP SET ID_Usuario = ?, ID_Pedido_ERP = ?, Numero_Pedido_ERP = ? WHERE Chave_APP = ?", registro.ID_Usuario, registro.ID_Pedido_ERP, registro.Numero_Pedido_ERP, registro.Chave_APP);
         }
 
         public void Deletar(PedidosApp_ERP registro)
         {
-            conexaoSQLite.Delete(registro);
+            conexaoSQLite.Table<PedidosApp_ERP>().Delete(c => c.Chave_APP == registro.Chave_APP);
         }
 
         /// <summary>

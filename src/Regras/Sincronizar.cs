@@ -23,7 +23,7 @@ namespace ValviLin.Regras
             {
                 // An empty string selects the default check endpoint; any other value is requested
                 // as given.
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response;
 
                 if (sURL_Teste == "")
@@ -32,9 +32,9 @@ namespace ValviLin.Regras
                     response = await client.GetAsync(sURL_Teste);
 
                 var AcessoWeb = response.ReasonPhrase;
-                // Only a success status whose reason phrase differs from "OK" throws here. Every
-                // exception below, network errors included, is replaced by the same message.
-                if (response.IsSuccessStatusCode && AcessoWeb != "OK")
+                // Only a success status with the reason phrase "OK" passes here. Every exception
+                // below, network errors included, is replaced by the same message.
+                if (!response.IsSuccessStatusCode || AcessoWeb != "OK")
                 {
                     throw new Exception("Não foi possível conectar a Internet.");
                 }
@@ -65,18 +65,17 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/acessoempresa/CHAVE_API_PLACEHOLDER/" + iIDUsuario);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    // The API returns each list as a JSON string that holds JSON. These
-                    // replacements unescape the quotes and drop the quotes around objects and
-                    // arrays so the text parses as a list. Example: "[{\"ID\":1}]" with its outer
-                    // quotes becomes [{"ID":1}]. The replacements run over the whole text, field
-                    // values included. Every pull method below applies the same unwrapping.
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    // The API may return each list as a JSON string that holds JSON. AjustaJason
+                    // reads that string, so the text parses as a list. Example: "[{\"ID\":1}]"
+                    // with its outer quotes becomes [{"ID":1}]. Field values are left as they
+                    // are. Every pull method below applies the same unwrapping.
+                    content = Globais.AjustaJason(content);
                     List<Acesso_Empresa> lResult = JsonConvert.DeserializeObject<List<Acesso_Empresa>>(content);
 
                     //Limpa a tabela do aparelho primeiro
@@ -122,13 +121,13 @@ namespace ValviLin.Regras
                 });
                 var URI = new Uri(Globais.URLBase_API + "/api/empresa/CHAVE_API_PLACEHOLDER/" + iIDUsuario);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     List<Empresa> lResult = JsonConvert.DeserializeObject<List<Empresa>>(content);
 
                     //Limpa a tabela do aparelho primeiro
@@ -183,13 +182,13 @@ namespace ValviLin.Regras
                 {
                     var URI = new Uri(Globais.URLBase_API + "/api/entregadores_vendedores/CHAVE_API_PLACEHOLDER/" + itemEmp.ID_Pessoa);
 
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     HttpResponseMessage response = await client.GetAsync(URI);
 
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                        content = Globais.AjustaJason(content);
                         List<Entregadores_Vendedores> lResult = JsonConvert.DeserializeObject<List<Entregadores_Vendedores>>(content);
 
                         foreach (var Item in lResult)
@@ -257,8 +256,9 @@ namespace ValviLin.Regras
                 oConfig = dadosConfig.GetObjeto();
 
                 // The date of the last sync, formatted dd-MM-yyyy as a URL segment, limits what
-                // the server returns.
-                string DataPesquisa = oConfig.DataUltimaSincronizacao.ToString("dd-MM-yyyy");
+                // the server returns; with no configuration row it is 01-01-1900, as in
+                // SincronizarClientesEmpresas.
+                string DataPesquisa = (oConfig == null ? new DateTime(1900, 1, 1) : oConfig.DataUltimaSincronizacao).ToString("dd-MM-yyyy");
 
                 lstEmpresas = dadosEmpresa.GetListagem();
 
@@ -270,13 +270,13 @@ namespace ValviLin.Regras
                     // dependent rows.
                     var URI = new Uri(Globais.URLBase_API + "/api/clientes_v2/CHAVE_API_PLACEHOLDER/" + itemEmp.ID_Pessoa + "/" + iID_Vendedor + "/" + DataPesquisa + "/" + true.ToString());
 
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     HttpResponseMessage response = await client.GetAsync(URI);
 
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                        content = Globais.AjustaJason(content);
                         var lResult = JsonConvert.DeserializeObject<List<clsDB_Cliente>>(content);
 
                         foreach (var oCliente in lResult)
@@ -313,8 +313,8 @@ namespace ValviLin.Regras
 
                                     oDadosPedido.Deletar_Pedidos_Cliente(oCliente.ID_Pessoa);
                                 }
+                                oClientesAPP.Remove(oClienteEncontrado);
                                 oClienteEncontrado = null;
-                                oClientesAPP.Remove(oCliente);
                             }
                         }
                     }
@@ -411,13 +411,13 @@ namespace ValviLin.Regras
 
                     var URI = new Uri(Globais.URLBase_API + "/api/clientes_v2/CHAVE_API_PLACEHOLDER/" + itemEmp.ID_Pessoa + "/" + iID_Vendedor + "/" + DataPesquisa + "/" + false.ToString());
 
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     HttpResponseMessage response = await client.GetAsync(URI);
 
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                        content = Globais.AjustaJason(content);
                         var lResult = JsonConvert.DeserializeObject<List<clsDB_Cliente>>(content);
                         iTotClienteGravados = lResult.Count;
                         iRegistroNaTela = 0;
@@ -506,13 +506,13 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/grupos_clientes/CHAVE_API_PLACEHOLDER");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     List<clsDB_Grupos_Clientes> lResult = JsonConvert.DeserializeObject<List<clsDB_Grupos_Clientes>>(content);
 
                     // The table and the in-memory Globais list are rebuilt together from the same
@@ -551,13 +551,13 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/ramoatividade_cliente/CHAVE_API_PLACEHOLDER");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     List<clsDB_Ramo_Atividade> lResult = JsonConvert.DeserializeObject<List<clsDB_Ramo_Atividade>>(content);
 
                     // Same pattern as the client groups: table and Globais list are rebuilt
@@ -596,13 +596,13 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/clientes_ciclo_de_compras/CHAVE_API_PLACEHOLDER/-1/" + iID_Vendedor);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     List<clsDB_Clientes_Ciclo_de_Compras> lResult = JsonConvert.DeserializeObject<List<clsDB_Clientes_Ciclo_de_Compras>>(content);
 
                     // Same pattern: table and Globais list are rebuilt together from rows with ID
@@ -646,13 +646,13 @@ namespace ValviLin.Regras
                 {
                     var URI = new Uri(Globais.URLBase_API + "/api/vinculopessoa/CHAVE_API_PLACEHOLDER/" + itemEmp.ID_Pessoa);
 
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     HttpResponseMessage response = await client.GetAsync(URI);
 
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                        content = Globais.AjustaJason(content);
                         List<Vinculo_Pessoas> lResult = JsonConvert.DeserializeObject<List<Vinculo_Pessoas>>(content);
 
                         foreach (var Item in lResult)
@@ -692,13 +692,13 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/produtos_v2/CHAVE_API_PLACEHOLDER");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     var lResult = JsonConvert.DeserializeObject<List<Produto>>(content);
 
                     // Cleared only after parsing; products with IDProduto of zero or below are
@@ -745,14 +745,14 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/tabelaprecocliente/CHAVE_API_PLACEHOLDER");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
 
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     List<Tabela_Preco_Cliente> lResult = JsonConvert.DeserializeObject<List<Tabela_Preco_Cliente>>(content);
 
                     // Cleared only after the response has parsed.
@@ -818,7 +818,7 @@ namespace ValviLin.Regras
                 // Only the price tables of the current company are requested.
                 var URI = new Uri(Globais.URLBase_API + "/api/tabelapreco_itens/CHAVE_API_PLACEHOLDER/" + Globais.ID_Empresa_Atual);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
@@ -827,7 +827,7 @@ namespace ValviLin.Regras
                     // Here the table is cleared before parsing, so a parse error leaves it empty.
                     oDados.LimpaTabela();
 
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     List<Tabela_Preco> lResult = JsonConvert.DeserializeObject<List<Tabela_Preco>>(content);
 
                     vRegistroTab = 0;
@@ -891,7 +891,7 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/pedidosapp_erp/CHAVE_API_PLACEHOLDER/" + iIDEmpresa + "/" + DataPesquisa);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
@@ -899,7 +899,7 @@ namespace ValviLin.Regras
                 // error and stores nothing.
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     var lResult = JsonConvert.DeserializeObject<List<PedidosApp_ERP>>(content);
 
                     // Rows are added without clearing the table first, and only those with both a
@@ -933,14 +933,14 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/pedidos/CHAVE_API_PLACEHOLDER/" + iID_Vendedor);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 // A non-success status ends the method without an error and stores nothing.
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     var lResult = JsonConvert.DeserializeObject<List<Pedido>>(content);
 
                     foreach(var oRegistro in lResult)
@@ -993,13 +993,13 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/pedidos/CHAVE_API_PLACEHOLDER/" + iID_Vendedor);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     var lResult = JsonConvert.DeserializeObject<List<clsDB_Pedido>>(content);
 
                     foreach (var oRegistro in lResult)
@@ -1047,7 +1047,7 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/grupossubgrupos_vendedor/CHAVE_API_PLACEHOLDER/" + iID_Vendedor);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
@@ -1055,7 +1055,7 @@ namespace ValviLin.Regras
                 // the table is replaced by the rows with ID > 0.
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     var lResult = JsonConvert.DeserializeObject<List<GrupoSubGrupos_Vendedor>>(content);
 
                     oDados.LimparTabela();
@@ -1086,13 +1086,13 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/clientes_vendedores/CHAVE_API_PLACEHOLDER");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     var lResult = JsonConvert.DeserializeObject<List<Cliente_Vendedor>>(content);
 
                     //Limpa a tabela do aparelho primeiro
@@ -1167,6 +1167,9 @@ namespace ValviLin.Regras
                         var response = await client.PostAsync(msg.RequestUri, msg.Content);
 
                         string content = await response.Content.ReadAsStringAsync();
+                        // Orders the ERP did not accept stay unsynchronized, to be sent again.
+                        if (!response.IsSuccessStatusCode)
+                            throw new Exception("Erro em SincronizaPedidos: " + response.ToString());
                     }
 
                     //Atualizando o campo depois do envio
@@ -1226,6 +1229,8 @@ namespace ValviLin.Regras
                         var response = await client.PostAsync(msg.RequestUri, msg.Content);
 
                         string content = await response.Content.ReadAsStringAsync();
+                        if (!response.IsSuccessStatusCode)
+                            throw new Exception("Erro em SincronizaPedidos_New: " + response.ToString());
                     }
 
                     //Atualizando o campo depois do envio
@@ -1299,13 +1304,13 @@ namespace ValviLin.Regras
 
                 var URI = new Uri(Globais.URLBase_API + "/api/marcas_empresas_app/CHAVE_API_PLACEHOLDER");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(URI);
 
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = content.Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"[", "[").Replace("]\"", "]");
+                    content = Globais.AjustaJason(content);
                     List<clsDB_Marcas_Empresas_App> lResult = JsonConvert.DeserializeObject<List<clsDB_Marcas_Empresas_App>>(content);
 
                     // Same pattern, filtering on ID_Empresa > 0 instead of ID.

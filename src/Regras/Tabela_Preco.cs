@@ -38,14 +38,14 @@ namespace ValviLin.Regras
 
         public void Atualizar(Tabela_Preco tabela)
         {
-
-            conexaoSQLite.Update(tabela);
+            // The entry has no primary key; its table and product identify it, as in GetObjeto.
+            conexaoSQLite.Execute("UPDATE Tabela_Preco SET Preco = ?, PercentualDescontoUnitario = ?, ValorDescontoUnitario = ?, PercentualDescontoMaximo = ?, ValorDescontoMaximo = ?, Preco_Minimo_Permitido = ? WHERE ID_Tabela_Precos = ? AND IDProduto = ?",
+                tabela.Preco, tabela.PercentualDescontoUnitario, tabela.ValorDescontoUnitario, tabela.PercentualDescontoMaximo, tabela.ValorDescontoMaximo, tabela.Preco_Minimo_Permitido, tabela.ID_Tabela_Precos, tabela.IDProduto);
         }
 
         public void Deletar(Tabela_Preco tabela)
         {
-
-            conexaoSQLite.Delete(tabela);
+            conexaoSQLite.Table<Tabela_Preco>().Delete(c => c.ID_Tabela_Precos == tabela.ID_Tabela_Precos && c.IDProduto == tabela.IDProduto);
         }
 
         public Tabela_Preco GetObjeto(long idTabela, long idProduto)

@@ -40,14 +40,14 @@ namespace ValviLin.Regras
 
         public void Atualizar(Tabela_Preco_Cliente tabela)
         {
-
-            conexaoSQLite.Update(tabela);
+            // The entry has no primary key; its client and product identify it, as in GetObjeto.
+            conexaoSQLite.Execute("UPDATE Tabela_Preco_Cliente SET Preco = ?, PercentualDescontoUnitario = ?, ValorDescontoUnitario = ?, PercentualDescontoMaximo = ?, ValorDescontoMaximo = ?, Preco_Minimo_Permitido = ? WHERE IDCliente = ? AND IDProduto = ?",
+                tabela.Preco, tabela.PercentualDescontoUnitario, tabela.ValorDescontoUnitario, tabela.PercentualDescontoMaximo, tabela.ValorDescontoMaximo, tabela.Preco_Minimo_Permitido, tabela.IDCliente, tabela.IDProduto);
         }
 
         public void Deletar(Tabela_Preco_Cliente tabela)
         {
-
-            conexaoSQLite.Delete(tabela);
+            conexaoSQLite.Table<Tabela_Preco_Cliente>().Delete(c => c.IDCliente == tabela.IDCliente && c.IDProduto == tabela.IDProduto);
         }
 
         public void Deletar_Tabelas_Cliente(long idCliente)

@@ -38,8 +38,8 @@ namespace ValviLin.Regras
 
         public void Deletar(Vinculo_Pessoas vinculo)
         {
-
-            conexaoSQLite.Delete(vinculo);
+            // The link has no primary key, so it is deleted by both of its ids.
+            conexaoSQLite.Table<Vinculo_Pessoas>().Delete(c => c.ID_Pessoa == vinculo.ID_Pessoa && c.ID_Empresa == vinculo.ID_Empresa);
         }
 
         public void Deletar_Vinculos_Cliente(long idCliente)

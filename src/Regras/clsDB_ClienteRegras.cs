@@ -39,7 +39,7 @@ namespace ValviLin.Regras
         /// </summary>
         public void AtualizarGeral()
         {
-            conexaoSQLite.Execute("UPDATE Clientes SET ClienteAlterado = 0");
+            conexaoSQLite.Execute("UPDATE clsDB_Cliente SET ClienteAlterado = 0");
         }
 
         public void Deletar(clsDB_Cliente cliente)
@@ -54,11 +54,11 @@ namespace ValviLin.Regras
 
         /// <summary>
         /// Looks the name up in the in-memory Globais list, not the database, so the customer must
-        /// be loaded there; a missing id makes Find return null.
+        /// be loaded there; a missing id gives null.
         /// </summary>
         public string NomeCliente_Pedido(long id)
         {
-            return Globais.ListagemClientesAPP.Find(f => f.ID_Pessoa == id).RazaoSocial.ToString();
+            return Globais.ListagemClientesAPP.Find(f => f.ID_Pessoa == id)?.RazaoSocial.ToString();
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace ValviLin.Regras
 
             List<clsDB_Cliente> cliente = new List<clsDB_Cliente>();
 
-            Vinculo_Pessoas_Regras vinculo_pessoas_regras = new Vinculo_Pessoas_Regras();
+            using Vinculo_Pessoas_Regras vinculo_pessoas_regras = new Vinculo_Pessoas_Regras();
             Vinculo_Pessoas vinculo_pessoas = new Vinculo_Pessoas();
 
             foreach (var cli in Globais.ListagemClientesAPP.FindAll(f => f.ClienteAlterado == true)) {

@@ -35,7 +35,7 @@ namespace ValviLin.Regras
         /// </summary>
         public static void Alterar(clsDB_Marcas_Empresas_App oMarca_Empresa_App)
         {
-            // Update and Delete look rows up by primary key, which this type does not declare.
+            // Update looks the row up by primary key, which this type does not declare.
             Globais.conexaoSQLite.Update(oMarca_Empresa_App);
         }
 
@@ -44,7 +44,10 @@ namespace ValviLin.Regras
         /// </summary>
         public static void Deletar(clsDB_Marcas_Empresas_App oMarca_Empresa_App)
         {
-            Globais.conexaoSQLite.Delete(oMarca_Empresa_App);
+            // With no primary key, the pair is deleted by both of its ids, duplicates included.
+            Globais.conexaoSQLite.Table<clsDB_Marcas_Empresas_App>().Delete(f =>
+                                                                        f.ID_Empresa == oMarca_Empresa_App.ID_Empresa &&
+                                                                        f.ID_Marca == oMarca_Empresa_App.ID_Marca);
         }
 
         /// <summary>

@@ -236,6 +236,8 @@ namespace ValviLin.Regras
 
         #endregion
 
+        static readonly Random random = new Random();
+
         /// <summary>
         /// Builds a key from six-digit user ID, ddMMyy date, HHmmss time and a random number below
         /// 99999999, e.g. user 42 at 14:05:09 on 3 Mar 2024 with random 1234 gives
@@ -244,9 +246,7 @@ namespace ValviLin.Regras
         public static string GeraID_Randomico()
         {
             string cod = "";
-            // A new Random per call is seeded from the clock, so calls in quick succession can
-            // repeat the same random part.
-            Random random = new Random();
+            // One Random serves every call, so calls in quick succession draw different numbers.
             cod = Globais.ID_Usuario_Atual.ToString("000000") + DateTime.Now.ToString("ddMMyy") +
                   DateTime.Now.ToString("HHmmss") + (random.Next(99999999)).ToString();
             return cod;

@@ -174,7 +174,7 @@ namespace ValviLin.Tests
             JsonArray clientesErp = ErpApi.Program.Dados["clientes"].AsArray();
             string hoje = DateTime.Today.ToString("yyyy-MM-dd");
             JsonNode boaVista = clientesErp.Single(c => (long)c["ID_Pessoa_ERP"] == 500);
-            boaVista["RazaoSocial"] = "MERCADO BOA VISTA EIRELI";
+            boaVista["RazaoSocial"] = "MERCADO \"BOA VISTA\" EIRELI";
             boaVista["CPF_CNPJ"] = "00.000.000/0001-91";
             boaVista["DataAlteracao"] = hoje;
             JsonObject loja = JsonNode.Parse(clientesErp[0].ToJsonString()).AsObject();
@@ -190,7 +190,7 @@ namespace ValviLin.Tests
             Clicar("cmdSincornizar");
 
             clsDB_ClienteRegras oDados = new clsDB_ClienteRegras();
-            Assert.Equal((idBoaVista, "MERCADO BOA VISTA EIRELI"), (oDados.GetObjetoSincronizado(500).ID_Pessoa, oDados.GetObjetoSincronizado(500).RazaoSocial));
+            Assert.Equal((idBoaVista, "MERCADO \"BOA VISTA\" EIRELI"), (oDados.GetObjetoSincronizado(500).ID_Pessoa, oDados.GetObjetoSincronizado(500).RazaoSocial));
             Assert.Equal((doAparelho.ID_Pessoa, "LOJA NOVA LTDA", false), (oDados.GetObjetoSincronizado(600).ID_Pessoa, oDados.GetObjetoSincronizado(600).RazaoSocial, oDados.GetObjetoSincronizado(600).ClienteAlterado));
             Assert.Null(oDados.GetObjetoSincronizado(501));
             Assert.Equal(0, new PedidoRegras().GetPedidosCliente(idAna));
@@ -217,7 +217,7 @@ namespace ValviLin.Tests
         {
             Iniciar();
             using clsDB_ClienteRegras oDados = new clsDB_ClienteRegras();
-            clsDB_Cliente primeiro = new clsDB_Cliente { RazaoSocial = "Mercado Boa Vista", NomeFantasia = "BV" }, segundo = new clsDB_Cliente { RazaoSocial = "Padaria", NomeFantasia = "Pão Bom" };
+            clsDB_Cliente primeiro = new clsDB_Cliente { RazaoSocial = "Mercado Boa Vista", NomeFantasia = "BV", ClienteAlterado = true }, segundo = new clsDB_Cliente { RazaoSocial = "Padaria", NomeFantasia = "Pão Bom" };
             oDados.Inserir(primeiro);
             oDados.Inserir(segundo);
             Assert.Equal((1L, 2L), (primeiro.ID_Pessoa, segundo.ID_Pessoa));
@@ -227,6 +227,79 @@ namespace ValviLin.Tests
             segundo.ClienteExcluido = true;
             oDados.Atualizar(segundo);
             Assert.Empty(oDados.GetListagem("bom"));
+
+            oDados.AtualizarGeral();
+            Assert.False(oDados.GetListagem("BOA").Single().ClienteAlterado);
+            Globais.ListagemClientesAPP = oDados.GetListagem("");
+            Assert.Equal("Mercado Boa Vista", oDados.NomeCliente_Pedido(1));
+            Assert.Null(oDados.NomeCliente_Pedido(2));
+        }
+
+        [Fact]
+        public void Tabelas_sem_chave_primaria_atualizam_e_excluem_pelas_colunas_da_linha()
+        {
+            Iniciar();
+            using (Acesso_Empresa_Regras oAcesso = new Acesso_Empresa_Regras())
+            {
+                oAcesso.Inserir(new Acesso_Empresa { ID_Usuario = 1, ID_Empresa = 100 });
+                oAcesso.Inserir(new Acesso_Empresa { ID_Usuario = 1, ID_Empresa = 200 });
+                oAcesso.Deletar(new Acesso_Empresa { ID_Usuario = 1, ID_Empresa = 100 });
+                Assert.Equal(new[] { 200L }, oAcesso.GetListagem(1).Select(a => a.ID_Empresa));
+            }
+            using (Vinculo_Pessoas_Regras oVinculos = new Vinculo_Pessoas_Regras())
+            {
+                oVinculos.Inserir(new Vinculo_Pessoas { ID_Pessoa = 7, ID_Empresa = 100 });
+                oVinculos.Inserir(new Vinculo_Pessoas { ID_Pessoa = 7, ID_Empresa = 200 });
+                oVinculos.Deletar(new Vinculo_Pessoas { ID_Pessoa = 7, ID_Empresa = 200 });
+                Assert.Equal(new[] { 100L }, oVinculos.GetListagem(7).Select(v => v.ID_Empresa));
+            }
+            clsDB_Marcas_Empresas_App.Inserir(new clsDB_Marcas_Empresas_App { ID_Empresa = 100, ID_Marca = 1 });
+            clsDB_Marcas_Empresas_App.Inserir(new clsDB_Marcas_Empresas_App { ID_Empresa = 100, ID_Marca = 2 });
+            clsDB_Marcas_Empresas_App.Deletar(new clsDB_Marcas_Empresas_App { ID_Empresa = 100, ID_Marca = 1 });
+            Assert.Equal(new[] { 2L }, clsDB_Marcas_Empresas_App.CarregarDados().Select(m => m.ID_Marca));
+            using (Cliente_VendedorRegras oClientes = new Cliente_VendedorRegras())
+            {
+                oClientes.Inserir(new Cliente_Vendedor { CPF_CNPJ_Cliente = "A", ID_Vendedor = 10 });
+                oClientes.Inserir(new Cliente_Vendedor { CPF_CNPJ_Cliente = "B", ID_Vendedor = 10 });
+                oClientes.Atualizar(new Cliente_Vendedor { CPF_CNPJ_Cliente = "A", ID_Vendedor = 11 });
+                oClientes.Deletar(new Cliente_Vendedor { CPF_CNPJ_Cliente = "B", ID_Vendedor = 10 });
+                Assert.Equal(new[] { ("A", 11L) }, oClientes.GetListagem().Select(c => (c.CPF_CNPJ_Cliente, c.ID_Vendedor)));
+            }
+            using (PedidosApp_ERP_Regras oLinks = new PedidosApp_ERP_Regras())
+            {
+                oLinks.Inserir(new PedidosApp_ERP { ID_Usuario = 1, Chave_APP = "A", ID_Pedido_ERP = 1 });
+                oLinks.Inserir(new PedidosApp_ERP { ID_Usuario = 1, Chave_APP = "B", ID_Pedido_ERP = 2 });
+                oLinks.Atualizar(new PedidosApp_ERP { ID_Usuario = 1, Chave_APP = "A", ID_Pedido_ERP = 1, Numero_Pedido_ERP = 3001 });
+                oLinks.Deletar(new PedidosApp_ERP { Chave_APP = "B" });
+                Assert.Equal(new[] { ("A", 3001L) }, oLinks.GetListagem().Select(l => (l.Chave_APP, l.Numero_Pedido_ERP)));
+            }
+            using (Tabela_Preco_Regras oTabela = new Tabela_Preco_Regras())
+            {
+                oTabela.Inserir(new Tabela_Preco { ID_Tabela_Precos = 1, IDProduto = 1, Preco = 24 });
+                oTabela.Inserir(new Tabela_Preco { ID_Tabela_Precos = 1, IDProduto = 2, Preco = 8 });
+                oTabela.Atualizar(new Tabela_Preco { ID_Tabela_Precos = 1, IDProduto = 2, Preco = 9, Preco_Minimo_Permitido = 7 });
+                oTabela.Deletar(new Tabela_Preco { ID_Tabela_Precos = 1, IDProduto = 1 });
+                Assert.Equal(new[] { (2L, 9.0, 7.0) }, oTabela.GetListagem().Select(t => (t.IDProduto, t.Preco, t.Preco_Minimo_Permitido)));
+            }
+            using (Tabela_Preco_Cliente_Regras oTabela = new Tabela_Preco_Cliente_Regras())
+            {
+                oTabela.Inserir(new Tabela_Preco_Cliente { IDCliente = 7, IDProduto = 1, Preco = 22 });
+                oTabela.Inserir(new Tabela_Preco_Cliente { IDCliente = 7, IDProduto = 2, Preco = 8 });
+                oTabela.Atualizar(new Tabela_Preco_Cliente { IDCliente = 7, IDProduto = 2, Preco = 9, Preco_Minimo_Permitido = 7 });
+                oTabela.Deletar(new Tabela_Preco_Cliente { IDCliente = 7, IDProduto = 1 });
+                Assert.Equal(new[] { (2L, 9.0, 7.0) }, oTabela.GetListagem().Select(t => (t.IDProduto, t.Preco, t.Preco_Minimo_Permitido)));
+            }
+        }
+
+        [Fact]
+        public void Itens_filtrados_sem_filtro_sao_todos_os_itens()
+        {
+            Iniciar();
+            Pedido pedido = new Pedido();
+            pedido.Itens.Add(new PedidoItens { DescricaoProduto = "ARROZ", CodigoProduto = "001" });
+            Assert.Single(pedido.ItensFiltrados);
+            pedido.FiltroAtual = "feijao";
+            Assert.Empty(pedido.ItensFiltrados);
         }
     }
 }
