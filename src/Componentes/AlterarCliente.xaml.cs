@@ -214,9 +214,9 @@ namespace ValviLin.Componentes
                     // "RUA DAS FLORES", the type is "RUA" and the street is "DAS FLORES".
                     string[] split = endereco.end.Split(new Char[] { ' ' });
                     pckTipoLogradouro.SelectedItem = split[0].ToUpper(); //pegando apenas a 1ª palavra (tipo logradouro)
-                    // Replace removes every occurrence of "first word + space", not just the
-                    // leading one.
-                    txtLogradouro.Text = endereco.end.Replace(split[0] + " ", ""); //removendo a 1ª palavra (tipo logradouro)
+                    // Only the leading "first word + space" is removed; a later repeat of the word
+                    // stays in the street name.
+                    txtLogradouro.Text = new Regex(Regex.Escape(split[0] + " ")).Replace(endereco.end, "", 1); //removendo a 1ª palavra (tipo logradouro)
                     txtComplemento.Text = endereco.complemento;
                     txtBairro.Text = endereco.bairro;
                     // The order matches PreencheDadosTela: UF is set before city so the city list
@@ -251,9 +251,10 @@ namespace ValviLin.Componentes
             try
             {
                 cliente.ID_Pessoa = ID_Cliente_Atual;
-                // -1 is used for the ERP id, the address id, and a missing group or line of
-                // business.
-                cliente.ID_Pessoa_ERP = -1;
+                // The ERP id, the address id and the registration date are kept from the stored
+                // customer; -1 marks a missing group or line of business.
+                clsDB_Cliente original = Globais.ListagemClientesAPP.Find(f => f.ID_Pessoa == ID_Cliente_Atual);
+                cliente.ID_Pessoa_ERP = original.ID_Pessoa_ERP;
                 cliente.TipoPessoa = lblTipoPessoa.Text == "Pessoa Jurídica" ? "J" : "F";
                 cliente.RazaoSocial = txtRazaoSocial.Text;
                 cliente.NomeFantasia = txtNomeFantasia.Text;
@@ -265,10 +266,9 @@ namespace ValviLin.Componentes
                 cliente.IE = txtIE.Text;
                 cliente.IM = txtIM.Text;
                 cliente.Observacoes = txtObservacoes.Text;
-                // DataCadastro is overwritten with the current time on every edit.
-                cliente.DataCadastro = DateTime.Now;
+                cliente.DataCadastro = original.DataCadastro;
                 cliente.RG = txtRG.Text;
-                cliente.ID_Endereco = -1;
+                cliente.ID_Endereco = original.ID_Endereco;
                 cliente.TipoEndereco = 1;
                 // This relies on ValidaDados having confirmed that the street type, UF and city
                 // pickers have a selection; otherwise ToString throws and the method returns
@@ -396,9 +396,10 @@ namespace ValviLin.Componentes
                     clsDB_Cliente cliente = new clsDB_Cliente();
                     if (MontaObjetoCliente(ref cliente))
                     {
-                        // Atualizar catches its own errors, so the success alert and navigation
-                        // still run even if the local save failed.
-                        Atualizar(cliente);
+                        // Atualizar shows its own error and returns false; the page then stays
+                        // open with what was typed.
+                        if (!Atualizar(cliente))
+                            return;
 
                         DisplayAlert("Sucesso", "Registro Alterado com Sucesso.", "OK");
                         //limpar a pilha para evitar q o cliente continue com os mesmos dados em tela
@@ -419,20 +420,22 @@ namespace ValviLin.Componentes
             }
         }
 
-        public void Atualizar(clsDB_Cliente cliente)
+        public bool Atualizar(clsDB_Cliente cliente)
         {
             try
             {
-                clsDB_ClienteRegras regra = new clsDB_ClienteRegras();
+                using clsDB_ClienteRegras regra = new clsDB_ClienteRegras();
                 regra.Atualizar(cliente);
 
                 // The global list is reloaded after the update, because CarregarDadosCliente reads
                 // customers only from this cached list, not from the database.
                 Globais.ListagemClientesAPP = regra.GetListagem("");
+                return true;
             }
             catch (Exception ex)
             {
                 DisplayAlert("Erro em Atualizar", ex.Message, "OK");
+                return false;
             }
         }
 
@@ -442,9 +445,14 @@ namespace ValviLin.Componentes
             {
                 JObject json = JsonConvert.DeserializeObject<JObject>(Globais.Estados);
                 int index = pckUF.SelectedIndex;
+                // A cleared UF (index -1) has no cities: the list is emptied and no lookup runs.
+                if (index < 0)
+                {
+                    pckCidade.Items.Clear();
+                    return;
+                }
                 // The city list is looked up by position, so the order of pckUF.ItemsSource must
-                // match the order of "estados" in Globais.Estados. When the selection is cleared,
-                // the index is -1 and the path fails, which lands in the catch.
+                // match the order of "estados" in Globais.Estados.
                 List<JToken> jsonRt = json.SelectToken("estados[" + index + "].cidades").ToList();
 
                 // Cities are rebuilt on every state change. Any city chosen earlier is lost, which

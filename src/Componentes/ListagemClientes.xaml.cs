@@ -45,10 +45,9 @@ namespace ValviLin.Componentes
 
                 if (String.IsNullOrEmpty(sPesquisa))
                 {
-                    // With no search text the full app list is used as is, so deleted customers
-                    // (ClienteExcluido) are not dropped on this path; only the search branch
-                    // removes them.
-                    listagem_Clientes_Pesquisa = Globais.ListagemClientesAPP;
+                    // With no search text the full app list is used, less deleted customers
+                    // (ClienteExcluido), as in the search branch.
+                    listagem_Clientes_Pesquisa = Globais.ListagemClientesAPP.Where(c => !c.ClienteExcluido).ToList();
                 }
                 else
                 {

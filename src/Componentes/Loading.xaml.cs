@@ -100,8 +100,9 @@ namespace ValviLin.Componentes
 
         private static void ExibeMensagem(Loading oForm, string sMsg)
         {
-            // The alert's Task is not awaited, so this returns before the user dismisses it.
-            oForm.DisplayAlert("BrivobexPedidos", sMsg, "OK");
+            // Stages run on pool threads, so the alert is shown from the main thread. It is not
+            // awaited, so this returns before the user dismisses it.
+            Device.BeginInvokeOnMainThread(() => oForm.DisplayAlert("BrivobexPedidos", sMsg, "OK"));
         }
 
         private static void AtivaDesativaLoading(Loading oForm, bool bAtivo)

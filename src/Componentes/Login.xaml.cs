@@ -46,25 +46,21 @@ namespace ValviLin.Componentes
                         //Carrega usuario do metodo proc_app_validaexisteusuario com retorno json
                         await this.DisplayAlert("BrivobexPedidos", "Buscando Usuário. Aguarde.", "OK");
 
-                        HttpClient getClient = new HttpClient();
+                        using HttpClient getClient = new HttpClient();
 
                         //Com valor padrão que retorne algo.
-                        var response = getClient.GetAsync(Globais.URLBase_API + "/api/validaexisteusuario/API_KEY_PLACEHOLDER/" + Uri.EscapeDataString(oLogin.Nome.ToUpper().Trim()) + "/" + Uri.EscapeDataString(oLogin.Senha.Trim())).Result;
+                        using HttpResponseMessage response = await getClient.GetAsync(Globais.URLBase_API + "/api/validaexisteusuario/API_KEY_PLACEHOLDER/" + Uri.EscapeDataString(oLogin.Nome.ToUpper().Trim()) + "/" + Uri.EscapeDataString(oLogin.Senha.Trim()));
 
-                        string strUsuario = response.Content.ReadAsStringAsync().Result;
+                        string strUsuario = await response.Content.ReadAsStringAsync();
 
                         if (response.IsSuccessStatusCode)
                         {
                             //Converte os dados recebidos em Json para Listagem do C#
                             strUsuario = null;
 
-                            strUsuario = response.Content.ReadAsStringAsync().Result;
+                            strUsuario = await response.Content.ReadAsStringAsync();
 
-                            strUsuario = strUsuario.Replace("\\\"", "\"");
-                            strUsuario = strUsuario.Replace("\"{", "{");
-                            strUsuario = strUsuario.Replace("}\"", "}");
-                            strUsuario = strUsuario.Replace("\"[", "[");
-                            strUsuario = strUsuario.Replace("]\"", "]");
+                            strUsuario = Globais.AjustaJason(strUsuario);
 
                             Usuario oUsuarioJason = Newtonsoft.Json.JsonConvert.DeserializeObject<Usuario>(strUsuario);
 
@@ -76,7 +72,10 @@ namespace ValviLin.Componentes
                             else
                             {
                                 await IniciaAsync();
-                                await ProcessaAsync(oUsuarioJason.ID, oUsuarioJason.ID_Vendedor, lblSincronizacao);
+                                // A failed sync stores neither the sync date nor the user, so the
+                                // next tap asks the ERP and syncs again.
+                                if (!await ProcessaAsync(oUsuarioJason.ID, oUsuarioJason.ID_Vendedor, lblSincronizacao))
+                                    return;
                                 await FinalizaAsync();
 
                                 ConfiguracoesRegras oConfigDados = new ConfiguracoesRegras();
@@ -124,7 +123,8 @@ namespace ValviLin.Componentes
                         }
                         else
                         {
-                            await Carregar_Tabelas_Globais();
+                            if (!await Carregar_Tabelas_Globais())
+                                return;
 
                             //Vai para pagina de empresas vinculada ao Usuario
 
@@ -177,7 +177,7 @@ namespace ValviLin.Componentes
             await this.DisplayAlert("BrivobexPedidos", "Iniciando Sincronização. Aguarde.", "OK");
         }
 
-        private async Task ProcessaAsync(long iIDUsuario, long iIDVendedor, Label oLabel)
+        private async Task<bool> ProcessaAsync(long iIDUsuario, long iIDVendedor, Label oLabel)
         {
             try
             {
@@ -251,10 +251,12 @@ namespace ValviLin.Componentes
                 await oSincronizar.SincronizaMarcas_Empresas_App(oLabel);
                 await progressBar.ProgressTo(10 / 10, 250, Easing.CubicInOut);
 
+                return true;
             }
             catch (Exception exErro)
             {
                 await this.DisplayAlert("BrivobexPedidos", "Não foi possível conectar com o Banco de Dados, verifique sua conexão com a Internet." + exErro.Message, "OK");
+                return false;
             }
         }
 
@@ -265,7 +267,7 @@ namespace ValviLin.Componentes
             await this.DisplayAlert("BrivobexPedidos", "Sincronização Finalizada!", "OK");
         }
 
-        private async Task Carregar_Tabelas_Globais()
+        private async Task<bool> Carregar_Tabelas_Globais()
         {
             try
             {
@@ -355,10 +357,12 @@ namespace ValviLin.Componentes
                 Vinculo_Pessoas_Regras oDados_Vinculo_Pessoas = new Vinculo_Pessoas_Regras();
                 Globais.Listagem_Vinculos_Pessoas = oDados_Vinculo_Pessoas.GetListagemTotal();
 
+                return true;
             }
             catch (Exception exErro)
             {
                 await DisplayAlert("Erro em [Carregar_Tabelas_Globais]", exErro.Message, "OK");
+                return false;
             }
         }
 

@@ -106,9 +106,10 @@ namespace ValviLin.Componentes
 
                     #endregion
 
-                    // ProcessaAsync catches and shows its own errors rather than rethrowing them.
-                    // The steps below still run once it returns.
-                    await ProcessaAsync(Globais.ID_Usuario_Atual, lblSincronizacao);
+                    // ProcessaAsync catches and shows its own errors and then returns false; the
+                    // sync date is kept and the app is not restarted.
+                    if (!await ProcessaAsync(Globais.ID_Usuario_Atual, lblSincronizacao))
+                        return;
 
                     ConfiguracoesRegras oRegra = new ConfiguracoesRegras();
                     Configuracoes oTabela = new Configuracoes();
@@ -148,13 +149,24 @@ namespace ValviLin.Componentes
 
                 await DisplayAlert("Erro em [Sincronizar_Click]", ex.Message, "OK");
             }          
+            finally
+            {
+                // A sync that stops short of the restart leaves the menu usable again.
+                this.IsEnabled = true;
+                cmdCliente.IsEnabled = true;
+                cmdListagemClientes.IsEnabled = true;
+                cmdPedido.IsEnabled = true;
+                cmdListagemPedidos.IsEnabled = true;
+                cmdSincornizar.IsEnabled = true;
+                cmdLogonOff.IsEnabled = true;
+            }
         }
 
         /// <summary>
         /// Runs each sync step in a fixed order, awaiting every one before the next. The bar only
         /// moves forward, from 0.05 up to 1.
         /// </summary>
-        private async Task ProcessaAsync(long iIDUsuario, Label oLabel)
+        private async Task<bool> ProcessaAsync(long iIDUsuario, Label oLabel)
         {
 
             try
@@ -256,6 +268,8 @@ namespace ValviLin.Componentes
                 await oSincronizar.SincronizaMarcas_Empresas_App(oLabel);
 
                 await progressBar.ProgressTo(1, 250, Easing.CubicInOut);
+
+                return true;
             }
             catch(Exception ex)
             {
@@ -266,6 +280,7 @@ namespace ValviLin.Componentes
                 });
 
                 await DisplayAlert("ValviLin", ex.Message, "OK");
+                return false;
             }    
         }
 

@@ -250,9 +250,9 @@ namespace ValviLin.Componentes
 
         /// <summary>
         /// Saves the client, then links it to the given company, then mirrors both records in the
-        /// global in-memory lists.
+        /// global in-memory lists. Returns false, after its alert, when any of it fails.
         /// </summary>
-        public void Incluir(clsDB_Cliente cliente,long iIDEmpresa)
+        public bool Incluir(clsDB_Cliente cliente,long iIDEmpresa)
         {
             try
             {
@@ -272,11 +272,13 @@ namespace ValviLin.Componentes
                 //-- Adicionando na lista de memória Global
                 Globais.ListagemClientesAPP.Add(cliente);
                 Globais.Listagem_Vinculos_Pessoas.Add(objVinculoCliente);
+                return true;
             }
 
             catch (Exception ex)
             {
                 DisplayAlert("Erro em Incluir", ex.Message, "OK");
+                return false;
             }
         }
 
@@ -415,7 +417,8 @@ namespace ValviLin.Componentes
                     if (MontaObjetoCliente(ref objCliente))
                     {
                         //-- Inclui no banco de Dados
-                        Incluir(objCliente,Globais.ID_Empresa_Atual);
+                        if (!Incluir(objCliente,Globais.ID_Empresa_Atual))
+                            return;
 
                         await DisplayAlert("Sucesso", "Registro Incluído com Sucesso.", "OK");
 
@@ -474,8 +477,9 @@ namespace ValviLin.Componentes
                     // upper-cased so it matches a picker item. If no item matches, the picker
                     // keeps no valid selection.
                     pckTipoLogradouro.SelectedItem = strLogradouro[0].ToUpper();
-                    // This removes that first word and its trailing space from the street text.
-                    txtLogradouro.Text = endereco.end.Replace(strLogradouro[0] + " ", "");
+                    // This removes that first word and its trailing space from the street text,
+                    // and no later repeat of the word.
+                    txtLogradouro.Text = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(strLogradouro[0] + " ")).Replace(endereco.end, "", 1);
                     txtComplemento.Text = endereco.complemento;
                     txtBairro.Text = endereco.bairro;
                     pckUF.SelectedItem = endereco.uf;
@@ -595,8 +599,8 @@ namespace ValviLin.Componentes
                 oTipoPessoa = (TipoPessoa)pckTipoPessoa.SelectedItem;
 
                 // If no type is selected, the cast yields null and this line throws. The catch
-                // below reports it.
-                if (oTipoPessoa.Codigo == "J") 
+                // below reports it. An empty CNPJ is asked for before any lookup.
+                if (oTipoPessoa.Codigo == "J" && txtCPF_CPNJ.Text != "")
                 {
                     await Buscar_CNPJ();
                 }
@@ -680,10 +684,10 @@ namespace ValviLin.Componentes
         /// </summary>
         private async Task Carregar_Dados_CNPJ()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             // Only the digits of the typed CNPJ are sent, and the current company id is appended
             // as the last path segment.
-            HttpResponseMessage response = await client.GetAsync(Globais.URLBase_API + "/api/cnpj/YOUR_API_KEY/" + Globais.SomenteNumeros(txtCPF_CPNJ.Text) + "/" + Globais.ID_Empresa_Atual);
+            using HttpResponseMessage response = await client.GetAsync(Globais.URLBase_API + "/api/cnpj/YOUR_API_KEY/" + Globais.SomenteNumeros(txtCPF_CPNJ.Text) + "/" + Globais.ID_Empresa_Atual);
 
             string json = await response.Content.ReadAsStringAsync();
 
@@ -692,12 +696,9 @@ namespace ValviLin.Componentes
             if (response.IsSuccessStatusCode)
             {
                 string json2 = await response.Content.ReadAsStringAsync();
-                // The API response carries nested objects as escaped JSON strings. This unescapes
-                // the quotes and unwraps the quoted braces so the deserializer sees real objects
-                // instead of strings.
-                json2 = json2.Replace("\\\"", "\"")
-                 .Replace("\"{", "{")
-                 .Replace("}\"", "}");
+                // The API may send the object as an escaped JSON string; AjustaJason unwraps it so
+                // the deserializer sees a real object instead of a string.
+                json2 = Globais.AjustaJason(json2);
 
                 Regras.clsDadosCNPJ objCNPJ = JsonConvert.DeserializeObject<Regras.clsDadosCNPJ>(json2);
 
@@ -779,6 +780,12 @@ namespace ValviLin.Componentes
             {
                 JObject cidades = JsonConvert.DeserializeObject<JObject>(Globais.Estados);
                 int indexEstado = pckUF.SelectedIndex;
+                // A cleared UF (index -1) has no cities: the list is emptied and no lookup runs.
+                if (indexEstado < 0)
+                {
+                    pckCidade.Items.Clear();
+                    return;
+                }
                 // The selected index is used as the position in the "estados" array. This relies
                 // on the UF picker list and Globais.Estados being in the same order.
                 var convertido_em_lista = cidades.SelectToken("estados[" + indexEstado + "].cidades").ToList();

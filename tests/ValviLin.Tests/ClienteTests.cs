@@ -131,7 +131,7 @@ namespace ValviLin.Tests
             Assert.Equal("Sucesso: Registro Alterado com Sucesso.", UltimoAlerta);
             Assert.IsType<ListagemClientes>(Pagina);
             clsDB_Cliente alterado = new clsDB_ClienteRegras().GetObjetoSincronizado_CNPJ("11.444.777/0001-61");
-            Assert.Equal(("(21) 4000-1234", "Primeiro de Março", "RJ", true, -1L), (alterado.TelefonePrincipal, alterado.Logradouro, alterado.UF, alterado.ClienteAlterado, alterado.ID_Pessoa_ERP));
+            Assert.Equal(("(21) 4000-1234", "Primeiro de Março", "RJ", true, 500L), (alterado.TelefonePrincipal, alterado.Logradouro, alterado.UF, alterado.ClienteAlterado, alterado.ID_Pessoa_ERP));
         }
     }
 }

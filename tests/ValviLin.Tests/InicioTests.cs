@@ -51,6 +51,12 @@ namespace ValviLin.Tests
             Assert.Contains("BrivobexPedidos: Não foi encontrado nenhum usuário com o Nome e Senha informados.", Alertas);
             Assert.IsType<Login>(Pagina);
 
+            Executar(() => ErpApi.Program.Dados.Remove("produtos_v2"));
+            Logar();
+            Assert.IsType<Login>(Pagina);
+            Assert.Empty(new UsuarioRegras().GetListagem());
+
+            Executar(ErpApi.Program.CarregarSemente);
             Logar();
 
             Assert.IsType<Componentes.Empresa>(Pagina);

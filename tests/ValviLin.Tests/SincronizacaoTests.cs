@@ -40,5 +40,28 @@ namespace ValviLin.Tests
             using (ConfiguracoesRegras oDados = new ConfiguracoesRegras())
                 Assert.Equal(DateTime.Today, oDados.GetObjeto().DataUltimaSincronizacao);
         }
+
+        [Fact]
+        public void Sincronizar_recusado_pelo_ERP_mantem_o_pedido_a_enviar_a_data_e_o_menu()
+        {
+            EntrarNaEmpresa(0);
+            clsDB_Pedido pedido = PedidoTests.NovoPedido("SUPERMERCADO NORTE LTDA", DateTime.Today);
+            using (ConfiguracoesRegras oDados = new ConfiguracoesRegras())
+            {
+                Configuracoes oConfiguracao = oDados.GetObjeto();
+                oConfiguracao.DataUltimaSincronizacao = new DateTime(2024, 1, 1);
+                oDados.Atualizar(oConfiguracao);
+            }
+            Executar(() => ErpApi.Program.Dados.Remove("pedidos"));
+
+            Clicar("cmdSincornizar");
+
+            Assert.StartsWith("ValviLin: Erro em SincronizaPedidos_New", UltimoAlerta);
+            Assert.IsType<Componentes.Menu>(Pagina);
+            Assert.True(Pagina.IsEnabled && Campo<Xamarin.Forms.Button>("cmdSincornizar").IsEnabled);
+            Assert.False(clsDB_Pedido.CarregarRegistro(pedido.IDNota).Pedido_Sincronizado);
+            using (ConfiguracoesRegras oDados = new ConfiguracoesRegras())
+                Assert.Equal(new DateTime(2024, 1, 1), oDados.GetObjeto().DataUltimaSincronizacao);
+        }
     }
 }
