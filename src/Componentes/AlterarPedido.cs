@@ -118,8 +118,7 @@ namespace ValviLin.Componentes
 
         /// <summary>
         /// Saves only when validation passes and the object is built; Alterar shows its own error
-        /// and returns normally, so the success message and navigation still run if the update
-        /// throws.
+        /// and returns false, and the page then stays open.
         /// </summary>
         private void Gravar()
         {
@@ -127,14 +126,15 @@ namespace ValviLin.Componentes
             {
                 if (ValidaDados())
                 {
-                    PedidoRegras oDados = new PedidoRegras();
+                    using PedidoRegras oDados = new PedidoRegras();
                     Pedido oPedido = new Pedido();
                     // Starts from the stored order and overwrites only the screen fields.
                     oPedido = oDados.GetObjeto(IDNota_Atual);
 
                     if (MontaObjetoPedido(ref oPedido))
                     {
-                        Alterar(oPedido);
+                        if (!Alterar(oPedido))
+                            return;
 
                         DisplayAlert("Sucesso", "Registro Alterado com Sucesso.", "OK");
 
@@ -254,17 +254,19 @@ namespace ValviLin.Componentes
             return _Result;
         }
 
-        public void Alterar(Pedido pedido) // Altera uma ordem de Serviço no Banco
+        public bool Alterar(Pedido pedido) // Altera uma ordem de Serviço no Banco
         {
             try
             {
-                PedidoRegras oDados = new PedidoRegras();
+                using PedidoRegras oDados = new PedidoRegras();
                 oDados.Atualizar(pedido);
+                return true;
             }
 
             catch (Exception e)
             {
                 DisplayAlert("Erro em Alterar", e.Message, "OK");
+                return false;
             }
         }
 
@@ -336,11 +338,9 @@ namespace ValviLin.Componentes
                 txtDataEntrega.Date = Convert.ToDateTime(pedido.DataEntrega);              
                 lblValorTotalNota.Text = pedido.ValorTotalNota.ToString("#,##0.00");
                 txtInformacoesComplementares.Text = pedido.InformacoesComplementares;
+                pckEntregador.SelectedIndex = -1;
                 foreach (Entregadores_Vendedores oEntregador in pckEntregador.ItemsSource)
                 {
-                    // Cleared on every pass, so a selection survives only when the matching entry
-                    // is the last one in the list; any later entry resets it to none.
-                    pckEntregador.SelectedIndex = -1;
                     if (oEntregador.ID_Pessoa == pedido.ID_Entregador)
                     {
                         pckEntregador.SelectedItem = oEntregador;

@@ -226,8 +226,8 @@ namespace ValviLin.Componentes
                     Entry entry = (Entry)sender;
                     // Keeps the digits only and fits them to exactly 8 characters, then adds the
                     // slashes. For example, "12032024" becomes "12/03/2024". A partial entry is
-                    // padded with spaces, so "1203" becomes "12/03/" once the trailing spaces are
-                    // trimmed.
+                    // padded with spaces, so "1203" becomes "12/03" once the trailing spaces and
+                    // slashes are trimmed.
                     string Original = Regex.Replace(eventArgs.NewTextValue, "[^0-9]", "");
                     Original = Original.PadRight(8);
 
@@ -236,7 +236,7 @@ namespace ValviLin.Componentes
                         Original = Original.Remove(8);
                     }
 
-                    Original = Original.Insert(2, "/").Insert(5, "/").TrimEnd(' ', '-');
+                    Original = Original.Insert(2, "/").Insert(5, "/").TrimEnd(' ', '/');
 
 
                     // Setting Text raises TextChanged again. This check lets the second call end

@@ -52,7 +52,7 @@ namespace ValviLin.Componentes
                 List<clsDB_Cliente> listaAux = new List<clsDB_Cliente>();
 
                 Vinculo_Pessoas vinc = new Vinculo_Pessoas();
-                List<Vinculo_Pessoas> listaVinculo = new List<Vinculo_Pessoas>();
+                List<Vinculo_Pessoas> listaVinculo = Vinc_Regra.GetListagemTotal();
 
                 foreach (clsDB_Cliente oCliente in DB_clsCliente.GetListagem(""))
                 {
@@ -127,7 +127,8 @@ namespace ValviLin.Componentes
 
                     if (MontaObjetoPedido(ref pedido))
                     {
-                        Incluir(pedido);
+                        if (!Incluir(pedido))
+                            return;
                         DisplayAlert("Sucesso", "Registro Incluído com Sucesso.", "OK");
 
                         if (ExistePaginaAnterior)
@@ -245,16 +246,18 @@ namespace ValviLin.Componentes
             return ret;
         }
 
-        public void Incluir(Pedido pedido)
+        public bool Incluir(Pedido pedido)
         {
             try
             {
                 PedidoRegras cPedRegras = new PedidoRegras();
                 cPedRegras.Inserir(pedido);
+                return true;
             }
             catch (Exception ex)
             {
                 DisplayAlert("Erro em Incluir", ex.Message, "OK");
+                return false;
             }
         }
 

@@ -536,10 +536,9 @@ namespace ValviLin.Componentes
                     }
                 }
 
-                // The comparison includes the time of day. A DatePicker date is at midnight, so
-                // choosing today's date already counts as earlier than now and is rejected. Only
-                // tomorrow or later passes.
-                if (DateTime.Compare(txtDataEntrega.Date, DateTime.Now) < 0)
+                // The DatePicker date is at midnight and is compared with today's date, so today
+                // or later passes.
+                if (DateTime.Compare(txtDataEntrega.Date, DateTime.Today) < 0)
                 {
                     DisplayAlert("BrivobexPedidos", "A Data de Entrega não pode ser anterior a Data Atual.", "OK");
                     return bRetorno;
@@ -663,6 +662,14 @@ namespace ValviLin.Componentes
                         if (oPedidoAtual.IDNota > 0)
                         {
                             dados.Atualizar(oPedidoAtual);
+
+                            // Stored items no longer in the order, as when a new client rebuilt
+                            // the list, are deleted first.
+                            foreach (PedidoItens antigo in dadositens.GetListagem(oPedidoAtual.IDNota))
+                            {
+                                if (!oPedidoAtual.Itens.Exists(i => i.ID == antigo.ID))
+                                    dadositens.Deletar(antigo);
+                            }
 
                             foreach (PedidoItens itens in oPedidoAtual.Itens)
                             {

@@ -589,10 +589,9 @@ namespace ValviLin.Componentes
 					return ret;
 				}
 
-				// The check compares against the current time, not just today's date. A picked
-				// date at midnight today is therefore already in the past, so delivery must be
-				// tomorrow or later. This matches the default set in the constructor.
-				if (DateTime.Compare(txtDataEntrega.Date, DateTime.Now) < 0)
+				// The picked date, at midnight, is compared with today's date, so delivery may be
+				// today or later; the constructor's default is tomorrow.
+				if (DateTime.Compare(txtDataEntrega.Date, DateTime.Today) < 0)
 				{
 					DisplayAlert("BrivobexPedidos", "A Data de Entrega não pode ser anterior a Data Atual.", "OK");
 					return ret;
@@ -781,6 +780,7 @@ namespace ValviLin.Componentes
 					DisplayAlert("RealizPedidos", "Informe o Cliente antes de pesquisar os produtos.", "OK");
 					txtPesquisa_Itens.Text = "";
 					lstItens.ItemsSource = null;
+					return;
 				}
 
 				Carregar_Produtos();
@@ -847,10 +847,11 @@ namespace ValviLin.Componentes
 
 					if (pode)
 					{
-						// The client-specific price is written onto the product object taken from
-						// the global list, and that price is what a new item is created with.
-						oProduto.Preco = Produto.Consulta_Preco_Produto(ID_Cliente_Selecionado, oProduto.IDProduto, oProduto.Preco);
-						oProdutos.Add(oProduto);
+						// The client-specific price goes on a copy of the product, and that price is
+						// what a new item is created with; the global list keeps the catalogue
+						// price that the next client's search falls back on.
+						oProdutos.Add(new Produto { IDProduto = oProduto.IDProduto, DescricaoReduzida = oProduto.DescricaoReduzida, UnidadeMedida = oProduto.UnidadeMedida, CodigoInterno = oProduto.CodigoInterno, CodigoBarras = oProduto.CodigoBarras, IDGrupo = oProduto.IDGrupo, IDMarca = oProduto.IDMarca,
+							Preco = Produto.Consulta_Preco_Produto(ID_Cliente_Selecionado, oProduto.IDProduto, oProduto.Preco) });
 					}
 				}
 				

@@ -77,6 +77,28 @@ namespace ValviLin.Tests
         }
 
         [Fact]
+        public void Novo_pedido_de_outro_cliente_volta_ao_preco_do_produto()
+        {
+            Iniciar();
+            ErpApi.Program.Dados["tabelaprecocliente"].AsArray().Add(new System.Text.Json.Nodes.JsonObject { ["IDCliente"] = 502, ["IDProduto"] = 3, ["Preco"] = 6.5 });
+            Configurar();
+            Logar();
+            Tocar("lstEmpresas", 0);
+            Executar(() => new NovoCliente().Incluir(new clsDB_Cliente { ID_Pessoa_ERP = -1, TipoPessoa = "F", RazaoSocial = "JOSE DA SILVA", CPF_CNPJ = "111.444.777-35" }, Globais.ID_Empresa_Atual));
+
+            foreach (var (cliente, preco) in new[] { ("SUPERMERCADO NORTE LTDA", 6.5), ("JOSE DA SILVA", 7.0) })
+            {
+                Clicar("cmdPedido");
+                Pesquisar("txtPesquisa");
+                Tocar("lstClientes", ((List<clsDB_Cliente>)Campo<ListView>("lstClientes").ItemsSource).FindIndex(c => c.RazaoSocial == cliente));
+                Digitar("txtPesquisa_Itens", "oleo");
+                Pesquisar("txtPesquisa_Itens");
+                Assert.Equal(preco, ((List<Produto>)Campo<ListView>("lstItens").ItemsSource).Single().Preco);
+                Executar(() => Pagina.Navigation.PopAsync());
+            }
+        }
+
+        [Fact]
         public void Novo_pedido_com_itens_pre_lancados_grava_os_itens_com_quantidade()
         {
             EntrarNaEmpresa(1);
@@ -142,9 +164,14 @@ namespace ValviLin.Tests
             Barra(0);
             Assert.IsType<PedidoTab>(Pagina);
             Assert.Equal(20, ((Entregadores_Vendedores)Campo<Picker>("pckEntregador").SelectedItem).ID_Pessoa);
+            Escolher("pckCliente", Campo<Picker>("pckCliente").ItemsSource.Cast<clsDB_Cliente>().Single(c => c.RazaoSocial == "ANA PAULA SOUZA"));
+            List<PedidoItens> itens = ((IEnumerable<PedidoItens>)Campo<ListView>("lstItens").ItemsSource).ToList();
+            Executar(() => itens[0].Quantidade_Saida = 1);
             Barra(0);
             Assert.Equal("Sucesso: Registro Alterado com Sucesso.", UltimoAlerta);
-            Assert.Equal(20, new PedidoRegras().GetListagemSincronizacao().Single().ID_Entregador);
+            Pedido alterado = new PedidoRegras().GetListagemSincronizacao().Single();
+            Assert.Equal(20, alterado.ID_Entregador);
+            Assert.Equal(itens.Count, new PedidoItensRegras().GetListagem(alterado.IDNota).Count);
 
             Tocar("lstPedidos", 0);
             Barra(1);

@@ -130,9 +130,9 @@ namespace ValviLin.Tests
             Digitar("txtQuantidade_Compras", "1.5");
             Valida("BrivobexPedidos: Informe corretamente a classificação da compra deste cliente.");
             Digitar("txtQuantidade_Compras", "2");
-            Executar(() => Campo<DatePicker>("txtDataEntrega").Date = DateTime.Today);
+            Executar(() => Campo<DatePicker>("txtDataEntrega").Date = DateTime.Today.AddDays(-1));
             Valida("BrivobexPedidos: A Data de Entrega não pode ser anterior a Data Atual.");
-            Executar(() => Campo<DatePicker>("txtDataEntrega").Date = DateTime.Today.AddDays(1));
+            Executar(() => Campo<DatePicker>("txtDataEntrega").Date = DateTime.Today);
             Executar(() => Assert.True(pagina.ValidaDados()));
         }
 
@@ -158,7 +158,7 @@ namespace ValviLin.Tests
             Valida("BrivobexPedidos: A quantidade de sáida do item 'FEIJAO CARIOCA 1KG' não pode ser menor que a quantidade de troca do mesmo.");
             Executar(() => feijao.Quantidade_Troca = 0);
             Digitar("txtQuantidade_Compras", "1");
-            Executar(() => Campo<DatePicker>("txtDataEntrega").Date = DateTime.Today);
+            Executar(() => Campo<DatePicker>("txtDataEntrega").Date = DateTime.Today.AddDays(-1));
             Valida("BrivobexPedidos: A Data de Entrega não pode ser anterior a Data Atual.");
         }
 
