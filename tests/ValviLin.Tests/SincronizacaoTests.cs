@@ -10,6 +10,14 @@ namespace ValviLin.Tests
 {
     public class SincronizacaoTests
     {
+        static void UltimaSincronizacao(DateTime data)
+        {
+            using ConfiguracoesRegras oDados = new ConfiguracoesRegras();
+            Configuracoes oConfiguracao = oDados.GetObjeto();
+            oConfiguracao.DataUltimaSincronizacao = data;
+            oDados.Atualizar(oConfiguracao);
+        }
+
         [Fact]
         public void Sincronizar_envia_cliente_e_pedido_do_aparelho_e_recebe_os_IDs_do_ERP()
         {
@@ -17,12 +25,7 @@ namespace ValviLin.Tests
             clsDB_Cliente novo = new clsDB_Cliente { ID_Pessoa_ERP = -1, ID_Endereco = -1, TipoEndereco = 1, TipoPessoa = "F", RazaoSocial = "JOSE DA SILVA", CPF_CNPJ = "111.444.777-35", DataCadastro = DateTime.Now, ClienteAlterado = true, TipoLogradouro = "RUA", Logradouro = "B", Numero = "2", Bairro = "Centro", UF = "SP", Cidade = "SÃO PAULO", CEP = "01001-000" };
             Executar(() => new NovoCliente().Incluir(novo, Globais.ID_Empresa_Atual));
             clsDB_Pedido pedido = PedidoTests.NovoPedido("JOSE DA SILVA", DateTime.Today);
-            using (ConfiguracoesRegras oDados = new ConfiguracoesRegras())
-            {
-                Configuracoes oConfiguracao = oDados.GetObjeto();
-                oConfiguracao.DataUltimaSincronizacao = new DateTime(2024, 1, 1);
-                oDados.Atualizar(oConfiguracao);
-            }
+            UltimaSincronizacao(new DateTime(2024, 1, 1));
 
             Clicar("cmdSincornizar");
 
@@ -46,12 +49,7 @@ namespace ValviLin.Tests
         {
             EntrarNaEmpresa(0);
             clsDB_Pedido pedido = PedidoTests.NovoPedido("SUPERMERCADO NORTE LTDA", DateTime.Today);
-            using (ConfiguracoesRegras oDados = new ConfiguracoesRegras())
-            {
-                Configuracoes oConfiguracao = oDados.GetObjeto();
-                oConfiguracao.DataUltimaSincronizacao = new DateTime(2024, 1, 1);
-                oDados.Atualizar(oConfiguracao);
-            }
+            UltimaSincronizacao(new DateTime(2024, 1, 1));
             Executar(() => ErpApi.Program.Dados.Remove("pedidos"));
 
             Clicar("cmdSincornizar");
