@@ -44,7 +44,7 @@ namespace ValviLin.Componentes
             {
                 clsDB_ClienteRegras clsDB = new clsDB_ClienteRegras();
                 Vinculo_Pessoas_Regras Vinculo_P = new Vinculo_Pessoas_Regras();
-                List<clsDB_Cliente> oListaConvenio = new List<clsDB_Cliente>();
+                List<clsDB_Cliente> oListaClientes = new List<clsDB_Cliente>();
                 List<clsDB_Cliente> ListaBusca = new List<clsDB_Cliente>();
                 Vinculo_Pessoas oVinculoP = new Vinculo_Pessoas();
 
@@ -57,11 +57,11 @@ namespace ValviLin.Componentes
                     oVinculoP = Vinculo_P.GetVinculo(Globais.ID_Empresa_Atual, item.ID_Pessoa);
                     if (oVinculoP != null)
                     {
-                        oListaConvenio.Add(item);
+                        oListaClientes.Add(item);
                     }
                 }
 
-                pckCliente.ItemsSource = oListaConvenio;
+                pckCliente.ItemsSource = oListaClientes;
 
             }
 
@@ -221,13 +221,13 @@ namespace ValviLin.Componentes
 
             // Not null here when called after ValidaDados. The delivery person is optional and may
             // be null.
-            clsDB_Cliente oConvenio = (clsDB_Cliente)pckCliente.SelectedItem;
+            clsDB_Cliente oCliente = (clsDB_Cliente)pckCliente.SelectedItem;
             Entregadores_Vendedores pEntregador = (Entregadores_Vendedores)pckEntregador.SelectedItem;
             Object oFormaPagamento = pckFormaPagamento.SelectedItem;
 
             try
             {
-                pedido.IDClienteFornecedor = oConvenio.ID_Pessoa;
+                pedido.IDClienteFornecedor = oCliente.ID_Pessoa;
                 // The date is stored as a short-date string in the current culture and read back
                 // with Convert.ToDateTime, so both must use the same culture.
                 pedido.DataEntrega = txtDataEntrega.Date.ToShortDateString();

@@ -17,9 +17,9 @@ namespace ValviLin.Componentes
         Sincronizar oSincronizacao = new Sincronizar();
         Configuracoes oConfiguracao = new Configuracoes();
 
-        public Configuracao(bool bChamou_Pelo_Longin)
+        public Configuracao(bool bChamou_Pelo_Login)
         {
-            _Chamou_Pelo_Login = bChamou_Pelo_Longin;
+            _Chamou_Pelo_Login = bChamou_Pelo_Login;
 
             InitializeComponent();
             SetarDados();
@@ -87,7 +87,7 @@ namespace ValviLin.Componentes
 
         private async Task Definir_Configuracao()
         {
-            string sUR_Base = "";
+            string sURL_Base = "";
             ConfiguracoesRegras oDados = new ConfiguracoesRegras();
 
             try
@@ -103,19 +103,19 @@ namespace ValviLin.Componentes
                 // paths can be appended with their own slash.
                 if (txtURL_WebAPI.Text.Trim().Substring(txtURL_WebAPI.Text.Trim().Length - 1, 1).ToString() == "/")
                 {
-                    sUR_Base = txtURL_WebAPI.Text.Trim().Remove(txtURL_WebAPI.Text.Trim().Length - 1, 1);
+                    sURL_Base = txtURL_WebAPI.Text.Trim().Remove(txtURL_WebAPI.Text.Trim().Length - 1, 1);
                 }
                 else
                 {
-                    sUR_Base = txtURL_WebAPI.Text.Trim();
+                    sURL_Base = txtURL_WebAPI.Text.Trim();
                 }
 
                 // If the test call throws, the catch below shows the error and nothing is saved or
                 // changed in Globais.
-                await Testar_Web_API(sUR_Base);
+                await Testar_Web_API(sURL_Base);
 
-                Globais.URLBase_API = "http://" + sUR_Base.Trim();
-                oConfiguracao.URLBase_API = "http://" + sUR_Base.Trim();
+                Globais.URLBase_API = "http://" + sURL_Base.Trim();
+                oConfiguracao.URLBase_API = "http://" + sURL_Base.Trim();
 
                 // ID 0 means no row was loaded yet, so insert. The fixed 01/01/2001 last-sync date
                 // precedes any real data; its parsing depends on the current culture.

@@ -60,12 +60,12 @@ namespace ValviLin.Componentes
 
                             strUsuario = await response.Content.ReadAsStringAsync();
 
-                            strUsuario = Globais.AjustaJason(strUsuario);
+                            strUsuario = Globais.AjustaJson(strUsuario);
 
-                            Usuario oUsuarioJason = Newtonsoft.Json.JsonConvert.DeserializeObject<Usuario>(strUsuario);
+                            Usuario oUsuarioJson = Newtonsoft.Json.JsonConvert.DeserializeObject<Usuario>(strUsuario);
 
                             //Valida existencia de usuario
-                            if (oUsuarioJason.ID == -1)
+                            if (oUsuarioJson.ID == -1)
                             {
                                 await this.DisplayAlert("BrivobexPedidos", "Não foi encontrado nenhum usuário com o Nome e Senha informados.", "OK");
                             }
@@ -74,7 +74,7 @@ namespace ValviLin.Componentes
                                 await IniciaAsync();
                                 // A failed sync stores neither the sync date nor the user, so the
                                 // next tap asks the ERP and syncs again.
-                                if (!await ProcessaAsync(oUsuarioJason.ID, oUsuarioJason.ID_Vendedor, lblSincronizacao))
+                                if (!await ProcessaAsync(oUsuarioJson.ID, oUsuarioJson.ID_Vendedor, lblSincronizacao))
                                     return;
                                 await FinalizaAsync();
 
@@ -97,7 +97,7 @@ namespace ValviLin.Componentes
                                 }
 
 
-                                oDados.Inserir(oUsuarioJason);
+                                oDados.Inserir(oUsuarioJson);
                             }
                         }
                         else

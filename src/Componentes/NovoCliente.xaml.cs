@@ -47,9 +47,9 @@ namespace ValviLin.Componentes
             tgrApagaCEP.Tapped += (sender, e) => { LimparCEP(); };
             cmdApagaCEP.GestureRecognizers.Add(tgrApagaCEP);
 
-            var tgrApagaCPNJ = new TapGestureRecognizer();
-            tgrApagaCPNJ.Tapped += (sender, e) => { LimparCNPJ(); };
-            cmdApagaCNPJ.GestureRecognizers.Add(tgrApagaCPNJ);
+            var tgrApagaCNPJ = new TapGestureRecognizer();
+            tgrApagaCNPJ.Tapped += (sender, e) => { LimparCNPJ(); };
+            cmdApagaCNPJ.GestureRecognizers.Add(tgrApagaCNPJ);
 
             // The page binds to itself, so bindings in the XAML resolve against this class.
             BindingContext = this;
@@ -156,24 +156,24 @@ namespace ValviLin.Componentes
                             var entry = (Entry)sender;
                             // Everything except digits is stripped first, so separators pasted or
                             // typed by the user never break the mask.
-                            string formatedPhone = System.Text.RegularExpressions.Regex.Replace(eTextChange.NewTextValue, "[^0-9]", "");
+                            string sFormatado = System.Text.RegularExpressions.Regex.Replace(eTextChange.NewTextValue, "[^0-9]", "");
 
-                            formatedPhone = formatedPhone.PadRight(11);
+                            sFormatado = sFormatado.PadRight(11);
 
-                            if (formatedPhone.Length > 11)
-                                formatedPhone = formatedPhone.Remove(11);
+                            if (sFormatado.Length > 11)
+                                sFormatado = sFormatado.Remove(11);
 
                             // Padding to 11 keeps every Insert index in range while the CPF is
                             // still being typed. TrimEnd then drops the padding and any separator
                             // left hanging. Example: "12345678901" gives "123.456.789-01", and a
                             // partial "1234" gives "123.4".
-                            formatedPhone = formatedPhone.Insert(3, ".").Insert(7, ".").Insert(11, "-").TrimEnd(' ', '.', '-');
+                            sFormatado = sFormatado.Insert(3, ".").Insert(7, ".").Insert(11, "-").TrimEnd(' ', '.', '-');
 
                             // Assigning Text raises TextChanged again. On that second pass the
                             // digits reformat to the same string, so this comparison is what stops
                             // the handler from recursing.
-                            if (entry.Text != formatedPhone)
-                                entry.Text = formatedPhone;
+                            if (entry.Text != sFormatado)
+                                entry.Text = sFormatado;
                         }
                     }
                     else if (xTipoPessoa.Codigo == "J") //-- Pessoa Jurídica
@@ -181,20 +181,20 @@ namespace ValviLin.Componentes
                         if (eTextChange.NewTextValue != eTextChange.OldTextValue)
                         {
                             var entry = (Entry)sender;
-                            string formatedPhone = System.Text.RegularExpressions.Regex.Replace(eTextChange.NewTextValue, "[^0-9]", "");
+                            string sFormatado = System.Text.RegularExpressions.Regex.Replace(eTextChange.NewTextValue, "[^0-9]", "");
 
-                            formatedPhone = formatedPhone.PadRight(14);
+                            sFormatado = sFormatado.PadRight(14);
 
-                            if (formatedPhone.Length > 14)
-                                formatedPhone = formatedPhone.Remove(14);
+                            if (sFormatado.Length > 14)
+                                sFormatado = sFormatado.Remove(14);
 
                             // This is the same scheme for a 14-digit CNPJ. Example:
                             // "12345678000195" gives "12.345.678/0001-95", and "123456" gives
                             // "12.345.6".
-                            formatedPhone = formatedPhone.Insert(2, ".").Insert(6, ".").Insert(10, "/").Insert(15, "-").TrimEnd(' ', '.', '/', '-');
+                            sFormatado = sFormatado.Insert(2, ".").Insert(6, ".").Insert(10, "/").Insert(15, "-").TrimEnd(' ', '.', '/', '-');
 
-                            if (entry.Text != formatedPhone)
-                                entry.Text = formatedPhone;
+                            if (entry.Text != sFormatado)
+                                entry.Text = sFormatado;
                         }
                     }
                 }
@@ -224,21 +224,21 @@ namespace ValviLin.Componentes
                 if (eTextChange.NewTextValue != eTextChange.OldTextValue)
                 {
                     var entry = (Entry)sender;
-                    string formatedPhone = System.Text.RegularExpressions.Regex.Replace(eTextChange.NewTextValue, "[^0-9]", "");
+                    string sFormatado = System.Text.RegularExpressions.Regex.Replace(eTextChange.NewTextValue, "[^0-9]", "");
 
-                    formatedPhone = formatedPhone.PadRight(8);
+                    sFormatado = sFormatado.PadRight(8);
 
-                    if (formatedPhone.Length > 8)
-                        formatedPhone = formatedPhone.Remove(8);
+                    if (sFormatado.Length > 8)
+                        sFormatado = sFormatado.Remove(8);
 
                     // Example: "01001000" gives "01001-000", and "0100" stays "0100" because the
                     // hyphen and padding are trimmed.
-                    formatedPhone = formatedPhone.Insert(5, "-").TrimEnd(' ', '-');
+                    sFormatado = sFormatado.Insert(5, "-").TrimEnd(' ', '-');
 
                     // Assigning Text re-enters this handler. The second pass produces the same
                     // string, so the assignment is skipped and the loop ends.
-                    if (entry.Text != formatedPhone)
-                        entry.Text = formatedPhone;
+                    if (entry.Text != sFormatado)
+                        entry.Text = sFormatado;
                 }
 
             }
@@ -696,9 +696,9 @@ namespace ValviLin.Componentes
             if (response.IsSuccessStatusCode)
             {
                 string json2 = await response.Content.ReadAsStringAsync();
-                // The API may send the object as an escaped JSON string; AjustaJason unwraps it so
+                // The API may send the object as an escaped JSON string; AjustaJson unwraps it so
                 // the deserializer sees a real object instead of a string.
-                json2 = Globais.AjustaJason(json2);
+                json2 = Globais.AjustaJson(json2);
 
                 Regras.clsDadosCNPJ objCNPJ = JsonConvert.DeserializeObject<Regras.clsDadosCNPJ>(json2);
 

@@ -155,7 +155,7 @@ namespace ValviLin.Componentes
 			List<clsDB_Cliente> oClientes = new List<clsDB_Cliente>();
 			List<clsDB_Clientes_Ciclo_de_Compras> oListagem_Cliente_Ciclo_de_Compras;
 
-			clsDB_Cliente oClientesRemoverCiclo = new clsDB_Cliente();
+			clsDB_Cliente oClienteAcimaCiclo = new clsDB_Cliente();
 			try
 			{		
 				if (!String.IsNullOrEmpty(txtPesquisa.Text))
@@ -208,10 +208,10 @@ namespace ValviLin.Componentes
 								{
 									// Cycle records hold the ERP client id, so they are matched on
 									// ID_Pessoa_ERP rather than ID_Pessoa.
-									oClientesRemoverCiclo = oClientes_Pesquisa.Find(f => f.ID_Pessoa_ERP == oCliente_Ciclo_de_Compras.ID_Cliente);
-									if (oClientesRemoverCiclo != null)
+									oClienteAcimaCiclo = oClientes_Pesquisa.Find(f => f.ID_Pessoa_ERP == oCliente_Ciclo_de_Compras.ID_Cliente);
+									if (oClienteAcimaCiclo != null)
 									{
-										oClientes.Add(oClientesRemoverCiclo);
+										oClientes.Add(oClienteAcimaCiclo);
 									}
 								}
 							}
@@ -1143,7 +1143,7 @@ namespace ValviLin.Componentes
 
 		ViewCell Monta_Layout_Celula(Label _oLabel_Codigo_Produto, Label _oLabel_Nome_Produto, Label _oLabel_Quantidade
 			, Entry _oEntry_Unitario, Label _oLabel_TotalItem, Stepper _oStepperQuantidadeSaida, Grid _oGridQuantidadeSaida, Stepper _oStepperQuantidadeTroca
-			, Grid _oGriQuantidadeTroca)
+			, Grid _oGridQuantidadeTroca)
 		{
 			ViewCell oCelula;
 			oCelula = new ViewCell();
@@ -1218,7 +1218,7 @@ namespace ValviLin.Componentes
 													HorizontalOptions = LayoutOptions.FillAndExpand,
 													Children =													
 													{
-														_oGriQuantidadeTroca,
+														_oGridQuantidadeTroca,
 														_oStepperQuantidadeTroca
 													}
 												}

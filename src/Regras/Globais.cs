@@ -93,7 +93,7 @@ namespace ValviLin.Regras
         /// an object; any other text is already JSON and is returned as it is. For example
         /// "{\"a\":1}" becomes {"a":1}, and quotes inside field values stay escaped.
         /// </summary>
-        public static string AjustaJason(string retornoJSon)
+        public static string AjustaJson(string retornoJSon)
         {
             string retorno = null;
 

@@ -17,9 +17,9 @@ namespace ValviLin.Regras
 
         public PedidoItensRegras()
         {
-            IConfig strConfig = DependencyService.Get<IConfig>();
+            IConfig config = DependencyService.Get<IConfig>();
             
-            conexaoSQLite = new SQLite.Net.SQLiteConnection(strConfig.Plataforma, Path.Combine(strConfig.DiretorioSQLite, "BrivobexBD.db3"), true);
+            conexaoSQLite = new SQLite.Net.SQLiteConnection(config.Plataforma, Path.Combine(config.DiretorioSQLite, "BrivobexBD.db3"), true);
             // Only the PedidoItens table is ensured here, so this class can be used without a
             // PedidoRegras being created first.
             conexaoSQLite.CreateTable<PedidoItens>();

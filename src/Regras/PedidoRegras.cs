@@ -15,9 +15,9 @@ namespace ValviLin.Regras
 
         public PedidoRegras()
         {
-            IConfig strConfig = Xamarin.Forms.DependencyService.Get<IConfig>();
+            IConfig config = Xamarin.Forms.DependencyService.Get<IConfig>();
             
-            conexaoSQLite = new SQLite.Net.SQLiteConnection(strConfig.Plataforma, Path.Combine(strConfig.DiretorioSQLite, "BrivobexBD.db3"), true);
+            conexaoSQLite = new SQLite.Net.SQLiteConnection(config.Plataforma, Path.Combine(config.DiretorioSQLite, "BrivobexBD.db3"), true);
             // CreateTable only adds a missing table or columns, so this is cheap to run on every
             // construction and keeps the schema current.
             conexaoSQLite.CreateTable<Pedido>();

@@ -29,9 +29,9 @@ namespace ValviLin.Regras
 
         public PedidosApp_ERP_Regras()
         {
-            IConfig strConfig = DependencyService.Get<IConfig>();
+            IConfig config = DependencyService.Get<IConfig>();
 
-            conexaoSQLite = new SQLite.Net.SQLiteConnection(strConfig.Plataforma, Path.Combine(strConfig.DiretorioSQLite, "BrivobexBD.db3"), true);
+            conexaoSQLite = new SQLite.Net.SQLiteConnection(config.Plataforma, Path.Combine(config.DiretorioSQLite, "BrivobexBD.db3"), true);
             conexaoSQLite.CreateTable<PedidosApp_ERP>();
         }
 

@@ -71,11 +71,11 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    // The API may return each list as a JSON string that holds JSON. AjustaJason
+                    // The API may return each list as a JSON string that holds JSON. AjustaJson
                     // reads that string, so the text parses as a list. Example: "[{\"ID\":1}]"
                     // with its outer quotes becomes [{"ID":1}]. Field values are left as they
                     // are. Every pull method below applies the same unwrapping.
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<Acesso_Empresa> lResult = JsonConvert.DeserializeObject<List<Acesso_Empresa>>(content);
 
                     //Limpa a tabela do aparelho primeiro
@@ -127,7 +127,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<Empresa> lResult = JsonConvert.DeserializeObject<List<Empresa>>(content);
 
                     //Limpa a tabela do aparelho primeiro
@@ -188,7 +188,7 @@ namespace ValviLin.Regras
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = Globais.AjustaJason(content);
+                        content = Globais.AjustaJson(content);
                         List<Entregadores_Vendedores> lResult = JsonConvert.DeserializeObject<List<Entregadores_Vendedores>>(content);
 
                         foreach (var Item in lResult)
@@ -276,7 +276,7 @@ namespace ValviLin.Regras
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = Globais.AjustaJason(content);
+                        content = Globais.AjustaJson(content);
                         var lResult = JsonConvert.DeserializeObject<List<clsDB_Cliente>>(content);
 
                         foreach (var oCliente in lResult)
@@ -417,7 +417,7 @@ namespace ValviLin.Regras
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = Globais.AjustaJason(content);
+                        content = Globais.AjustaJson(content);
                         var lResult = JsonConvert.DeserializeObject<List<clsDB_Cliente>>(content);
                         iTotClienteGravados = lResult.Count;
                         iRegistroNaTela = 0;
@@ -512,7 +512,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<clsDB_Grupos_Clientes> lResult = JsonConvert.DeserializeObject<List<clsDB_Grupos_Clientes>>(content);
 
                     // The table and the in-memory Globais list are rebuilt together from the same
@@ -557,7 +557,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<clsDB_Ramo_Atividade> lResult = JsonConvert.DeserializeObject<List<clsDB_Ramo_Atividade>>(content);
 
                     // Same pattern as the client groups: table and Globais list are rebuilt
@@ -602,7 +602,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<clsDB_Clientes_Ciclo_de_Compras> lResult = JsonConvert.DeserializeObject<List<clsDB_Clientes_Ciclo_de_Compras>>(content);
 
                     // Same pattern: table and Globais list are rebuilt together from rows with ID
@@ -652,7 +652,7 @@ namespace ValviLin.Regras
                     string content = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        content = Globais.AjustaJason(content);
+                        content = Globais.AjustaJson(content);
                         List<Vinculo_Pessoas> lResult = JsonConvert.DeserializeObject<List<Vinculo_Pessoas>>(content);
 
                         foreach (var Item in lResult)
@@ -698,7 +698,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     var lResult = JsonConvert.DeserializeObject<List<Produto>>(content);
 
                     // Cleared only after parsing; products with IDProduto of zero or below are
@@ -752,7 +752,7 @@ namespace ValviLin.Regras
                 if (response.IsSuccessStatusCode)
                 {
 
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<Tabela_Preco_Cliente> lResult = JsonConvert.DeserializeObject<List<Tabela_Preco_Cliente>>(content);
 
                     // Cleared only after the response has parsed.
@@ -827,7 +827,7 @@ namespace ValviLin.Regras
                     // Here the table is cleared before parsing, so a parse error leaves it empty.
                     oDados.LimpaTabela();
 
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<Tabela_Preco> lResult = JsonConvert.DeserializeObject<List<Tabela_Preco>>(content);
 
                     vRegistroTab = 0;
@@ -899,7 +899,7 @@ namespace ValviLin.Regras
                 // error and stores nothing.
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     var lResult = JsonConvert.DeserializeObject<List<PedidosApp_ERP>>(content);
 
                     // Rows are added without clearing the table first, and only those with both a
@@ -940,7 +940,7 @@ namespace ValviLin.Regras
                 // A non-success status ends the method without an error and stores nothing.
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     var lResult = JsonConvert.DeserializeObject<List<Pedido>>(content);
 
                     foreach(var oRegistro in lResult)
@@ -999,7 +999,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     var lResult = JsonConvert.DeserializeObject<List<clsDB_Pedido>>(content);
 
                     foreach (var oRegistro in lResult)
@@ -1055,7 +1055,7 @@ namespace ValviLin.Regras
                 // the table is replaced by the rows with ID > 0.
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     var lResult = JsonConvert.DeserializeObject<List<GrupoSubGrupos_Vendedor>>(content);
 
                     oDados.LimparTabela();
@@ -1092,7 +1092,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     var lResult = JsonConvert.DeserializeObject<List<Cliente_Vendedor>>(content);
 
                     //Limpa a tabela do aparelho primeiro
@@ -1123,7 +1123,7 @@ namespace ValviLin.Regras
         public async Task SincronizaPedidos(Label oLabel)
         {
             List<Pedido> oListagemPedidos = new List<Pedido>();
-            List<Dados> oJason = new List<Dados>();
+            List<Dados> oJson = new List<Dados>();
 
             PedidoRegras oDados = new PedidoRegras();
             try
@@ -1151,8 +1151,8 @@ namespace ValviLin.Regras
                     Dados oDados2 = new Dados();
                     oDados2.Conteudo = vRetCompacta;
 
-                    oJason.Add(oDados2);
-                    string json = JsonConvert.SerializeObject(oJason); //Formata o Item para envio              
+                    oJson.Add(oDados2);
+                    string json = JsonConvert.SerializeObject(oJson); //Formata o Item para envio              
                     using (var client = new HttpClient())
                     {
                         // The trailing slash makes the relative path append to the base. Without
@@ -1196,7 +1196,7 @@ namespace ValviLin.Regras
         public async Task SincronizaPedidos_New(Label oLabel)
         {
             List<clsDB_Pedido> oListagemPedidos = new List<clsDB_Pedido>();
-            List<Dados> oJason = new List<Dados>();
+            List<Dados> oJson = new List<Dados>();
             try
             {
                 // Same flow as SincronizaPedidos, working through the static clsDB_Pedido methods.
@@ -1219,8 +1219,8 @@ namespace ValviLin.Regras
                     Dados oDados2 = new Dados();
                     oDados2.Conteudo = vRetCompacta;
 
-                    oJason.Add(oDados2);
-                    string json = JsonConvert.SerializeObject(oJason); //Formata o Item para envio              
+                    oJson.Add(oDados2);
+                    string json = JsonConvert.SerializeObject(oJson); //Formata o Item para envio              
                     using (var client = new HttpClient())
                     {
                         client.BaseAddress = new Uri(Globais.URLBase_API + "/");
@@ -1310,7 +1310,7 @@ namespace ValviLin.Regras
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    content = Globais.AjustaJason(content);
+                    content = Globais.AjustaJson(content);
                     List<clsDB_Marcas_Empresas_App> lResult = JsonConvert.DeserializeObject<List<clsDB_Marcas_Empresas_App>>(content);
 
                     // Same pattern, filtering on ID_Empresa > 0 instead of ID.

@@ -27,8 +27,8 @@ namespace ValviLin.Tests
             Assert.True(Globais.IsNumeric("30"));
             Assert.False(Globais.IsNumeric("3O"));
             Assert.False(Globais.IsNumeric(""));
-            Assert.Equal("[{\"ID\":1,\"Nome\":\"A\"}]", Globais.AjustaJason("\"[{\\\"ID\\\":1,\\\"Nome\\\":\\\"A\\\"}]\""));
-            Assert.Equal("[{\"ID\":1}]", Globais.AjustaJason("[{\"ID\":1}]"));
+            Assert.Equal("[{\"ID\":1,\"Nome\":\"A\"}]", Globais.AjustaJson("\"[{\\\"ID\\\":1,\\\"Nome\\\":\\\"A\\\"}]\""));
+            Assert.Equal("[{\"ID\":1}]", Globais.AjustaJson("[{\"ID\":1}]"));
         }
 
         [Fact]
