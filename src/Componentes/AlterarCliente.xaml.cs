@@ -323,7 +323,6 @@ namespace ValviLin.Componentes
         public bool ValidaDados()
         {
             bool ok = false;
-            ok = false;
             try
             {
                 if (string.IsNullOrEmpty(txtRazaoSocial.Text))

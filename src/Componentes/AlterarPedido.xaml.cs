@@ -45,7 +45,6 @@ namespace ValviLin.Componentes
                 clsDB_ClienteRegras clsDB = new clsDB_ClienteRegras();
                 Vinculo_Pessoas_Regras Vinculo_P = new Vinculo_Pessoas_Regras();
                 List<clsDB_Cliente> oListaClientes = new List<clsDB_Cliente>();
-                List<clsDB_Cliente> ListaBusca = new List<clsDB_Cliente>();
                 Vinculo_Pessoas oVinculoP = new Vinculo_Pessoas();
 
                 // Pega a Listagem de Clientes
@@ -217,7 +216,6 @@ namespace ValviLin.Componentes
         public bool MontaObjetoPedido(ref Pedido pedido) // Alimenta o objeto Pedido com os dados da tela de Inclusão/Alteração de Notas
         {
             bool _Result = false;
-            _Result = false;
 
             // Not null here when called after ValidaDados. The delivery person is optional and may
             // be null.
@@ -240,7 +238,7 @@ namespace ValviLin.Componentes
                 pedido.ID_Entregador = pEntregador == null ? -1 : pEntregador.ID_Pessoa;
                 pedido.TextoParcelamento = txtParcelamento.Text;
                 pedido.NomeContato = txtContato.Text;
-                pedido.Avista = oFormaPagamento.ToString() == "À Vista" ? true : false;
+                pedido.Avista = oFormaPagamento.ToString() == "À Vista";
                 pedido.PedidoExcluido = false;
 
 

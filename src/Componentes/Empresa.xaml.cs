@@ -72,7 +72,6 @@ namespace ValviLin.Componentes
         {
             try
             {
-                List<ValviLin.Regras.Empresa> oListagem_EmpresaRegras = new List<ValviLin.Regras.Empresa>();
                 EmpresaRegras oDados = new EmpresaRegras();
 
                 //Buscando emrpesas
@@ -92,7 +91,6 @@ namespace ValviLin.Componentes
             try
             {
                 ProdutoRegras oDados = new ProdutoRegras();
-                List<Produto> Listagem = new List<Produto>();
 
                 // Seeds products 0 to 20 (21 rows, price equal to index) only when the product
                 // table is empty.
@@ -125,7 +123,6 @@ namespace ValviLin.Componentes
             try
             {
                 ProdutoRegras oDados = new ProdutoRegras();
-                List<Produto> Listagem = new List<Produto>();
 
                 foreach (var item in oDados.GetListagem())
                 {

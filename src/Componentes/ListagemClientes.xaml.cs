@@ -36,8 +36,6 @@ namespace ValviLin.Componentes
             Vinculo_Pessoas_Regras clsVinculo_Pessoa = new Vinculo_Pessoas_Regras();
             List<clsDB_Cliente> listagem_Clientes = new List<clsDB_Cliente>();
             List<clsDB_Cliente> listagem_Clientes_Pesquisa = new List<clsDB_Cliente>();
-            List<Vinculo_Pessoas> listagem_Vinculo_Pessoas = new List<Vinculo_Pessoas>();
-            Vinculo_Pessoas oVinculo = new Vinculo_Pessoas();
 
             try
             {

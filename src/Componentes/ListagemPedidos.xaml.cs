@@ -263,7 +263,7 @@ namespace ValviLin.Componentes
             {
                 // The constructor's return is not awaited here, so a failure after navigation
                 // starts is not caught below.
-                this.Navigation.PushAsync(new PedidoTab(true, null, (-1)));
+                this.Navigation.PushAsync(new PedidoTab(true, null, -1));
             }
             catch (Exception ex)
             {

@@ -35,7 +35,7 @@ namespace ValviLin.Componentes
             }
             catch (Exception ex)
             {
-                DisplayAlert("Erro em [" + "txtRazaoSocial_SearchButtonPressed" + "]", ex.Message, "OK");
+                DisplayAlert("Erro em [txtRazaoSocial_SearchButtonPressed]", ex.Message, "OK");
             }
         }
 
@@ -47,7 +47,7 @@ namespace ValviLin.Componentes
             }
             catch (Exception ex)
             {
-                DisplayAlert("Erro em [" + "cmdPesquisar_Clicked" + "]", ex.Message, "OK");
+                DisplayAlert("Erro em [cmdPesquisar_Clicked]", ex.Message, "OK");
             }
         }
 
@@ -75,7 +75,7 @@ namespace ValviLin.Componentes
                         // Matching is by the app-side key Chave_APP; the first listed back-office
                         // order with the same key supplies the number, and one with no match stays
                         // marked as not synced.
-                        oItem = (PedidosApp_ERP)oListaSaidasERP.Find(obj => obj.Chave_APP == oPedido.Chave_APP);
+                        oItem = oListaSaidasERP.Find(obj => obj.Chave_APP == oPedido.Chave_APP);
                         if (oItem == null)
                         {
                             oPedido.Numero_Pedido_ERP = "Pedido Não Sincronizado";
@@ -99,7 +99,7 @@ namespace ValviLin.Componentes
 
             catch (Exception ex)
             {
-                DisplayAlert("Erro em [" + "CarregarPedidos" + "]", ex.Message, "OK");
+                DisplayAlert("Erro em [CarregarPedidos]", ex.Message, "OK");
 
             }
         }
@@ -196,7 +196,7 @@ namespace ValviLin.Componentes
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Erro em [" + "lstPedidos_ItemTapped" + "]", ex.Message, "OK");
+                await DisplayAlert("Erro em [lstPedidos_ItemTapped]", ex.Message, "OK");
 
             }
         }

@@ -56,10 +56,6 @@ namespace ValviLin.Componentes
                         if (response.IsSuccessStatusCode)
                         {
                             //Converte os dados recebidos em Json para Listagem do C#
-                            strUsuario = null;
-
-                            strUsuario = await response.Content.ReadAsStringAsync();
-
                             strUsuario = Globais.AjustaJson(strUsuario);
 
                             Usuario oUsuarioJson = Newtonsoft.Json.JsonConvert.DeserializeObject<Usuario>(strUsuario);
@@ -107,7 +103,6 @@ namespace ValviLin.Componentes
                     }
 
                     Acesso_Empresa_Regras oEmpresaDados = new Acesso_Empresa_Regras();
-                    Acesso_Empresa oEmpresas = new Acesso_Empresa();
 
                     Usuario oUsuario = new Usuario();
 

@@ -294,7 +294,6 @@ namespace ValviLin.Componentes
 
             Boolean blnRetorno = false;
 
-            blnRetorno = false;
             try
             {
                 //-- Verifica se o cliente já está cadastrado no cadastro de clientes APP.
@@ -695,12 +694,11 @@ namespace ValviLin.Componentes
 
             if (response.IsSuccessStatusCode)
             {
-                string json2 = await response.Content.ReadAsStringAsync();
                 // The API may send the object as an escaped JSON string; AjustaJson unwraps it so
                 // the deserializer sees a real object instead of a string.
-                json2 = Globais.AjustaJson(json2);
+                json = Globais.AjustaJson(json);
 
-                Regras.clsDadosCNPJ objCNPJ = JsonConvert.DeserializeObject<Regras.clsDadosCNPJ>(json2);
+                Regras.clsDadosCNPJ objCNPJ = JsonConvert.DeserializeObject<Regras.clsDadosCNPJ>(json);
 
                 //-- Preencher os campos
                 txtRazaoSocial.Text = objCNPJ.RazaoSocial;

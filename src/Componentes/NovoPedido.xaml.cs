@@ -49,9 +49,7 @@ namespace ValviLin.Componentes
                 Vinculo_Pessoas_Regras Vinc_Regra = new Vinculo_Pessoas_Regras();
 
                 List<clsDB_Cliente> ListaClientesEmpresa = new List<clsDB_Cliente>();
-                List<clsDB_Cliente> listaAux = new List<clsDB_Cliente>();
 
-                Vinculo_Pessoas vinc = new Vinculo_Pessoas();
                 List<Vinculo_Pessoas> listaVinculo = Vinc_Regra.GetListagemTotal();
 
                 foreach (clsDB_Cliente oCliente in DB_clsCliente.GetListagem(""))
@@ -207,7 +205,6 @@ namespace ValviLin.Componentes
         public Boolean MontaObjetoPedido(ref Pedido pedido)
         {
             Boolean ret = false;
-            ret = false;
 
             // These casts rely on the pickers holding only the lists set in the Carregar methods.
             // ValidaDados has already ensured a customer is selected.
@@ -227,13 +224,13 @@ namespace ValviLin.Componentes
                 pedido.InformacoesComplementares = txtInformacoesComplementares.Text;
                 // -1 is saved when no courier was picked, because the courier picker is not
                 // checked by ValidaDados.
-                pedido.ID_Entregador = ((oEntregador != null) ? oEntregador.ID_Pessoa : (-1));
+                pedido.ID_Entregador = oEntregador != null ? oEntregador.ID_Pessoa : -1;
                 pedido.TextoParcelamento = txtParcelamento.Text;
                 pedido.NomeContato = txtContato.Text;
                 pedido.IDEmpresa = Globais.ID_Empresa_Atual;
                 // True only for the "À Vista" entry. Any other selection is stored as
                 // installments.
-                pedido.Avista = ((objAvista.ToString() == "À Vista") ? 1 : 0) == 1 ? true : false;
+                pedido.Avista = objAvista.ToString() == "À Vista";
                 pedido.PedidoExcluido = false;
 
                 ret = true;

@@ -562,13 +562,11 @@ namespace ValviLin.Componentes
         public bool MontaObjetoPedido(ref Pedido pedido)
         {
             bool bRetorno = false;
-            bRetorno = false;
 
             clsDB_Cliente cliente = (clsDB_Cliente)pckCliente.SelectedItem;
             Entregadores_Vendedores entregador = (Entregadores_Vendedores)pckEntregador.SelectedItem;
             object formapagto = pckFormaPagamento.SelectedItem;
             PedidosApp_ERP_Regras dadosPedidoERP = new PedidosApp_ERP_Regras();
-            PedidosApp_ERP oPedidoERP = new PedidosApp_ERP();
             PedidoRegras dadosRegras = new PedidoRegras();
 
             try

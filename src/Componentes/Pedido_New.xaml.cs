@@ -609,7 +609,6 @@ namespace ValviLin.Componentes
 		public bool MontaObjetoPedido(ref clsDB_Pedido _oPedido)
 		{
 			bool ret = false;
-			ret = false;
 			Entregadores_Vendedores oEntregador = (Entregadores_Vendedores)pckEntregador.SelectedItem;
 			PedidosApp_ERP_Regras DadosPedidosApp_ERP = new PedidosApp_ERP_Regras();
 			object oFormaPagamento = pckFormaPagamento.SelectedItem;
@@ -625,7 +624,7 @@ namespace ValviLin.Componentes
 				_oPedido.ID_Entregador = oEntregador == null ? -1 : oEntregador.ID_Pessoa;
 				_oPedido.TextoParcelamento = txtParcelamento.Text;
 				_oPedido.NomeContato = txtContato.Text;
-				_oPedido.Avista = oFormaPagamento.ToString() == "À Vista" ? true : false;
+				_oPedido.Avista = oFormaPagamento.ToString() == "À Vista";
 				_oPedido.PedidoExcluido = false;
 				_oPedido.ValorTotalNota = oPedidoAtual.Itens.Sum(f => f.TotalItem);
 				_oPedido.FaturarPedido = swtFaturar.IsToggled;

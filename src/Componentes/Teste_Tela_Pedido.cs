@@ -62,7 +62,7 @@ namespace ValviLin.Componentes {
                 // InitializeComponent must run before any named control is touched. Until it runs,
                 // txtDataEntrega, lblNumeroNota and lstItens are still null.
                 this.InitializeComponent();
-                if ((oPedido == null)) {
+                if (oPedido == null) {
                     // New orders default to delivery tomorrow. For example, if today is the 10th,
                     // the DatePicker starts on the 11th.
                     this.txtDataEntrega.Date = DateTime.Now.AddDays(1);
@@ -72,7 +72,7 @@ namespace ValviLin.Componentes {
                 }
                 else {
                     oPedidoAtual = oPedido;
-                    this.lblNumeroNota.Text = ("Pedido Nº " + oPedidoAtual.IDNota.ToString());
+                    this.lblNumeroNota.Text = "Pedido Nº " + oPedidoAtual.IDNota.ToString();
                 }
                 // This runs for both new and existing orders. An existing order that already has
                 // items keeps them untouched.
@@ -94,7 +94,7 @@ namespace ValviLin.Componentes {
                 lstProdutos = regraProdutos.GetListagem();
                 // An existing order with even one item is shown as it is. Products missing from
                 // that order get no row.
-                if ((oPedidoAtual.Itens.Count == 0)) {
+                if (oPedidoAtual.Itens.Count == 0) {
                     foreach (ValviLin.Regras.Produto it in lstProdutos) {
                         // Each line copies the product's default price into PrecoVendaPadrao, but
                         // Unitario starts at 0. A line's total therefore stays 0 until a unit

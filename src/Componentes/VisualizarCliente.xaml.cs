@@ -45,14 +45,14 @@ namespace ValviLin.Componentes {
         /// created on the device. Delete is a soft delete through ClienteExcluido.
         /// </summary>
         public async void Excluir() {
-            global::ValviLin.Regras.clsDB_Cliente cliente = new global::ValviLin.Regras.clsDB_Cliente();
-            global::ValviLin.Regras.clsDB_ClienteRegras dados = new global::ValviLin.Regras.clsDB_ClienteRegras();
+            Regras.clsDB_Cliente cliente = new Regras.clsDB_Cliente();
+            Regras.clsDB_ClienteRegras dados = new Regras.clsDB_ClienteRegras();
             try {
                 
-                using (ValviLin.Regras.PedidoRegras pedidoscliente = new ValviLin.Regras.PedidoRegras()) {
+                using (Regras.PedidoRegras pedidoscliente = new Regras.PedidoRegras()) {
                     // Any existing order blocks deletion. This check comes first, so customers
                     // that came from sync and also have orders get this message.
-                    if ((pedidoscliente.GetPedidosCliente(this.ID_Cliente_Atual) > 0)) {
+                    if (pedidoscliente.GetPedidosCliente(this.ID_Cliente_Atual) > 0) {
                         await DisplayAlert("BrivobexPedidos", "Impossível excluir o Cliente porque já está sendo utilizado em Pedidos.", "OK");
                         return;
                     }
@@ -60,7 +60,7 @@ namespace ValviLin.Componentes {
                 cliente = Regras.Globais.ListagemClientesAPP.Find(f => f.ID_Pessoa == ID_Cliente_Atual);
                 // An ID_Pessoa_ERP above zero means the record came from the ERP sync, so it must
                 // not be deleted locally.
-                if ((cliente.ID_Pessoa_ERP > 0)) {
+                if (cliente.ID_Pessoa_ERP > 0) {
                     await DisplayAlert("BrivobexPedidos", "Impossível excluir o Cliente, o mesmo foi sincronizado do Banco de Dados.", "OK");
                     return;
                 }
@@ -70,7 +70,7 @@ namespace ValviLin.Componentes {
                     // stop showing it.
                     cliente.ClienteExcluido = true;
                     dados.Atualizar(cliente);
-                    global::ValviLin.Regras.Globais.ListagemClientesAPP.Remove(cliente);
+                    Regras.Globais.ListagemClientesAPP.Remove(cliente);
                     await DisplayAlert("Sucesso!", "Registro Excluído com Sucesso.", "OK");
                     // The navigation stack is rewritten so that going back lands on a fresh
                     // ListagemClientes. For example, with the stack [Home, ListagemClientes,
@@ -78,8 +78,8 @@ namespace ValviLin.Componentes {
                     // inserted before this page, and PopAsync reveals it. This assumes at least
                     // two pages are on the stack.
                     int count = this.Navigation.NavigationStack.Count;
-                    this.Navigation.RemovePage(this.Navigation.NavigationStack[(count - 2)]);
-                    this.Navigation.InsertPageBefore(new ListagemClientes(), this.Navigation.NavigationStack[(this.Navigation.NavigationStack.Count - 1)]);
+                    this.Navigation.RemovePage(this.Navigation.NavigationStack[count - 2]);
+                    this.Navigation.InsertPageBefore(new ListagemClientes(), this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 1]);
                     await this.Navigation.PopAsync();
                 }
             }
@@ -90,10 +90,10 @@ namespace ValviLin.Componentes {
         
         private void CarregarDadosCliente(long ID_Cliente) {
             try {
-                ValviLin.Regras.clsDB_Cliente cliente = new ValviLin.Regras.clsDB_Cliente();
+                Regras.clsDB_Cliente cliente = new Regras.clsDB_Cliente();
                 // A missing ID leaves every field blank instead of raising an error.
-                cliente = ValviLin.Regras.Globais.ListagemClientesAPP.Find(f => f.ID_Pessoa == ID_Cliente);
-                if ((cliente != null)) {
+                cliente = Regras.Globais.ListagemClientesAPP.Find(f => f.ID_Pessoa == ID_Cliente);
+                if (cliente != null) {
                     PreencheDadosTela(cliente);
                 }
             }
@@ -102,36 +102,36 @@ namespace ValviLin.Componentes {
             }
         }
         
-        private void PreencheDadosTela(ValviLin.Regras.clsDB_Cliente cliente) {
+        private void PreencheDadosTela(Regras.clsDB_Cliente cliente) {
             try {
                 this.lblRazaoSocial.Text = cliente.RazaoSocial;
                 this.lblNomeFantasia.Text = cliente.NomeFantasia;
                 this.lblCPF_CNPJ.Text = cliente.CPF_CNPJ;
                 // The street number is appended only when present. For example, "Rua A" with "10"
                 // shows "Rua A, 10", and with no number it shows just "Rua A".
-                this.lblLogradouro.Text = (cliente.Logradouro + ((string.IsNullOrEmpty(cliente.Numero) ? "" : (", " + cliente.Numero))));
+                this.lblLogradouro.Text = cliente.Logradouro + (string.IsNullOrEmpty(cliente.Numero) ? "" : ", " + cliente.Numero);
                 this.lblBairro.Text = cliente.Bairro;
                 this.lblCidade.Text = cliente.Cidade;
                 this.lblUF.Text = cliente.UF;
                 this.lblCEP.Text = cliente.CEP;
                 // The separator is always added. Only a phone gives "1234/", and neither gives
                 // "/".
-                this.lblFones.Text = (cliente.TelefonePrincipal + ("/" + cliente.CelularPrincipal));
+                this.lblFones.Text = cliente.TelefonePrincipal + "/" + cliente.CelularPrincipal;
                 this.lblEmail.Text = cliente.EmailPrincipal;
                 string grupo = "";
                 // Zero or negative group IDs mean no group. An ID not found in the cached group
                 // list also leaves the label empty.
-                if ((cliente.IDGrupoCliente > 0)) {
-                    ValviLin.Regras.clsDB_Grupos_Clientes gru = Enumerable.FirstOrDefault(ValviLin.Regras.Globais.ListagemGrupos_Clientes, f => f.ID == cliente.IDGrupoCliente);
-                    if ((gru != null)) {
+                if (cliente.IDGrupoCliente > 0) {
+                    Regras.clsDB_Grupos_Clientes gru = Regras.Globais.ListagemGrupos_Clientes.FirstOrDefault(f => f.ID == cliente.IDGrupoCliente);
+                    if (gru != null) {
                         grupo = gru.Descricao;
                     }
                 }
                 this.lblGrupo.Text = grupo;
                 string ramo_atividade = "";
-                if ((cliente.ID_Ramo_Atividade > 0)) {
-                    ValviLin.Regras.clsDB_Ramo_Atividade rat = Enumerable.FirstOrDefault(ValviLin.Regras.Globais.ListagemRamos_Atividade, f => f.ID == cliente.ID_Ramo_Atividade);
-                    if ((rat != null)) {
+                if (cliente.ID_Ramo_Atividade > 0) {
+                    Regras.clsDB_Ramo_Atividade rat = Regras.Globais.ListagemRamos_Atividade.FirstOrDefault(f => f.ID == cliente.ID_Ramo_Atividade);
+                    if (rat != null) {
                         ramo_atividade = rat.Descricao;
                     }
                 }

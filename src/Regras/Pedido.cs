@@ -213,15 +213,11 @@ namespace ValviLin.Regras
             {
                 if (this.Pedido_Sincronizado)
                 {
-                    {
-                        return "Sincronizado";
-                    }
+                    return "Sincronizado";
                 }
                 else
                 {
-                    {
-                        return "Não Sincronizado";
-                    }
+                    return "Não Sincronizado";
                 }
             }
         }
@@ -236,15 +232,11 @@ namespace ValviLin.Regras
             {
                 if (this.Pedido_Sincronizado)
                 {
-                    {
-                        return Color.Green;
-                    }
+                    return Color.Green;
                 }
                 else
                 {
-                    {
-                        return Color.Red;
-                    }
+                    return Color.Red;
                 }
             }
         }

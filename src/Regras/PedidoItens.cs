@@ -144,7 +144,7 @@ namespace ValviLin.Regras
         {
             // Uses shipped minus exchanged rather than Quantidade, so assigning Quantidade
             // directly leaves the total as it was; e.g. (10 - 2) * 3.5 = 28.
-            TotalItem = (Convert.ToDouble(Quantidade_Saida) - Convert.ToDouble(Quantidade_Troca)) * Convert.ToDouble(Unitario); 
+            TotalItem = (Quantidade_Saida - Quantidade_Troca) * Unitario;
         }
 
     }

@@ -42,7 +42,7 @@ namespace ValviLin.Regras
 
         public PedidoItens GetObjeto(long id)
         {
-            return (conexaoSQLite.Table<PedidoItens>()).FirstOrDefault(c => c.ID == id);
+            return conexaoSQLite.Table<PedidoItens>().FirstOrDefault(c => c.ID == id);
         }
 
         /// <summary>

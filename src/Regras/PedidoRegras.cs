@@ -45,7 +45,7 @@ namespace ValviLin.Regras
 
         public Pedido GetObjeto(long id)
         {
-            return (conexaoSQLite.Table<Pedido>()).FirstOrDefault(c => c.IDNota == id);
+            return conexaoSQLite.Table<Pedido>().FirstOrDefault(c => c.IDNota == id);
         }
                 
         public List<Pedido> GetListagem(DateTime data1, DateTime data2, string texto = "")
@@ -80,7 +80,7 @@ namespace ValviLin.Regras
         public List<Pedido> GetListagemNomeCliente(List<Pedido> oListagem, string texto = "")
         {
             // Matching ignores case by upper-casing both sides, so "ana" finds "Ana Maria".
-            return (oListagem.Where(l => l.NomeCliente.ToUpper().Contains(texto.ToUpper()))).OrderByDescending(c => c.IDNota).ToList();
+            return oListagem.Where(l => l.NomeCliente.ToUpper().Contains(texto.ToUpper())).OrderByDescending(c => c.IDNota).ToList();
         }
         
         public long GetPedidosCliente(long id_cliente)

@@ -58,7 +58,7 @@ namespace ValviLin.Regras
         /// </summary>
         public PedidosApp_ERP GetObjeto_Chave(string _chaveAPP)
         {
-            return (conexaoSQLite.Table<PedidosApp_ERP>()).FirstOrDefault(c => c.Chave_APP == _chaveAPP);
+            return conexaoSQLite.Table<PedidosApp_ERP>().FirstOrDefault(c => c.Chave_APP == _chaveAPP);
         }
 
         public List<PedidosApp_ERP> GetListagem()

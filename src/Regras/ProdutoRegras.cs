@@ -175,7 +175,7 @@ namespace ValviLin.Regras
 
         public Produto GetObjeto(int id)
         {
-            return (conexaoSQLite.Table<Produto>()).FirstOrDefault(c => c.IDProduto == id);
+            return conexaoSQLite.Table<Produto>().FirstOrDefault(c => c.IDProduto == id);
         }
 
         public List<Produto> GetListagem()

@@ -39,7 +39,7 @@ namespace ValviLin.Regras
                     throw new Exception("Não foi possível conectar a Internet.");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // The original error is dropped, so callers see one message whatever the cause.
                 throw new Exception("Não foi possível conectar a Internet.");
@@ -235,7 +235,6 @@ namespace ValviLin.Regras
             List<Empresa> lstEmpresas = new List<Empresa>();
 
             Vinculo_Pessoas_Regras oDadosVinculos = new Vinculo_Pessoas_Regras();
-            Vinculo_Pessoas oRegVinculos = new Vinculo_Pessoas();
 
             Forma_Pagto_ClienteRegras oDadosForma_Pagto_Cliente = new Forma_Pagto_ClienteRegras();
             Forma_Pagto_Cliente oRegForma_Pagto_Cliente = new Forma_Pagto_Cliente();
@@ -365,7 +364,6 @@ namespace ValviLin.Regras
             List<clsDB_Cliente> oClientesAPP;
             try
             {
-                vRegistroEmp = vRegistroEmp + 1;
                 //Limpa as Tabelas primeiro
                 if (bPrimeiraSincronizacao)
                 {
@@ -731,7 +729,6 @@ namespace ValviLin.Regras
         {
             Tabela_Preco_Cliente_Regras dados = new Tabela_Preco_Cliente_Regras();
             clsDB_ClienteRegras dadosClienteRegras = new clsDB_ClienteRegras();
-            List<clsDB_Cliente> lstClientes = new List<clsDB_Cliente>();
             clsDB_Cliente oClienteEncontrado = new clsDB_Cliente();
 
             int vRegistroTab = 0, vTotRegistroTab = 0;
@@ -803,8 +800,6 @@ namespace ValviLin.Regras
         {
             Tabela_Preco_Regras oDados = new Tabela_Preco_Regras();
             clsDB_ClienteRegras dadosClienteRegras = new clsDB_ClienteRegras();
-            List<clsDB_Cliente> lstClientes = new List<clsDB_Cliente>();
-            clsDB_Cliente oClienteEncontrado = new clsDB_Cliente();
 
             int vRegistroTab = 0, vTotRegistroTab = 0;
 

@@ -121,7 +121,6 @@ namespace ValviLin.Regras
         {
             List<clsDB_Cliente> slQuery = new List<clsDB_Cliente>();
 
-            List<clsDB_Cliente> cliente = new List<clsDB_Cliente>();
 
             using Vinculo_Pessoas_Regras vinculo_pessoas_regras = new Vinculo_Pessoas_Regras();
             Vinculo_Pessoas vinculo_pessoas = new Vinculo_Pessoas();

@@ -147,8 +147,7 @@ namespace ValviLin.Regras
         {
             // The total uses only sent, returned and unit price, never the stored Quantidade. For
             // example, (10 - 3) * 2.5 gives 17.5.
-            this.TotalItem = (Convert.ToDouble(this.Quantidade_Saida) - Convert.ToDouble(this.Quantidade_Troca)) 
-                             * Convert.ToDouble(this.Unitario);
+            this.TotalItem = (this.Quantidade_Saida - this.Quantidade_Troca) * this.Unitario;
         }
 
         public static void Inserir(clsDB_Pedidos_Item _oItem)
