@@ -101,7 +101,7 @@ namespace ValviLin.Componentes
 
                 // A single trailing slash is dropped, so "host:8080/" becomes "host:8080" and
                 // paths can be appended with their own slash.
-                if (txtURL_WebAPI.Text.Trim().Substring(txtURL_WebAPI.Text.Trim().Length - 1, 1).ToString() == "/")
+                if (txtURL_WebAPI.Text.Trim().Substring(txtURL_WebAPI.Text.Trim().Length - 1, 1) == "/")
                 {
                     sURL_Base = txtURL_WebAPI.Text.Trim().Remove(txtURL_WebAPI.Text.Trim().Length - 1, 1);
                 }
@@ -148,7 +148,7 @@ namespace ValviLin.Componentes
 
         private async Task Testar_Web_API(string sURL_Teste = "")
         {
-            await oSincronizacao.AcessoWebAPI(@"http://" + sURL_Teste.Trim());
+            await oSincronizacao.AcessoWebAPI("http://" + sURL_Teste.Trim());
         }
     }
 }

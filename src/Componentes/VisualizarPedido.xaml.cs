@@ -67,7 +67,7 @@ namespace ValviLin.Componentes
                 lblNumeroPedido.Text = pedido.IDNota.ToString();
 
                 // Both flags are concatenated into one label, with no separator between them.
-                lblSincronizado.Text = pedido.Sincronizado.ToString() + pedido.Bonificado.ToString();
+                lblSincronizado.Text = pedido.Sincronizado + pedido.Bonificado;
                 lblSincronizado.ForegroundColor = pedido.Sincronizado_Color;
 
                 // An order with an app key looks up its ERP number in PedidosApp_ERP; only orders

@@ -56,7 +56,7 @@ namespace ValviLin.Componentes
                 lblNumeroPedido.Text = _oPedido.IDNota.ToString();
                 // The two values are joined with no separator, so the label shows both flags run
                 // together.
-                lblSincronizado.Text = _oPedido.Sincronizado.ToString() + _oPedido.Bonificado.ToString();
+                lblSincronizado.Text = _oPedido.Sincronizado + _oPedido.Bonificado;
                 lblSincronizado.ForegroundColor = _oPedido.Sincronizado_Color;
 
                 // When the order has an app key, the ERP number comes from the sync log found by

@@ -40,8 +40,7 @@ namespace ValviLin.Regras
             {
                 // Looks the client up in the in-memory list every time this is read; throws when
                 // ListagemClientesAPP has not been loaded.
-                return Globais.ListagemClientesAPP.Find
-                    (delegate (clsDB_Cliente f) { return f.ID_Pessoa == this.IDClienteFornecedor; });
+                return Globais.ListagemClientesAPP.Find(f => f.ID_Pessoa == this.IDClienteFornecedor);
             }
         }
 
